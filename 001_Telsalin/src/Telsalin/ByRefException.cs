@@ -1,0 +1,13 @@
+using System;
+
+
+namespace Telsalin {
+   /// <summary>
+   /// Raised when a by-reference argument cannot be handled.
+   /// </summary>
+   public class ByRefException : System.Exception {
+
+      public ByRefException(string msg):base(msg) {
+      }
+   }
+}
