@@ -7,6 +7,10 @@ public unsafe class ThreadSync {
    internal ThreadMap *_map;
    internal Thread _thread;
    internal ToTelsalinDelegates _delegates;
+
+   internal unsafe ThreadSync(sTelsalinInterfaces *sdyalog, ThreadMap *map) {
+      throw new NotImplementedException();
+   }
    
    /// <summary>
    /// Runs on the new thread. It publishes the delegate thunks and a GCHandle, which keeps the
@@ -36,9 +40,9 @@ public unsafe class ThreadSync {
    internal unsafe int Abort() {
       int aborted = 1;
       _thread.Abort();
-      Module1.ReleaseSemaphore(_map->hSem,1,0);
+      Module1.ReleaseSemaphore(_map->hSem,1,null);
       _delegates.Free();
-      Module1.DeleteSavedObject((int)_map->hDelegates);  /* delete handle to delegate structure  */
+      Module1.DeleteSavedObject(_map->hDelegates);  /* delete handle to delegate structure  */
       if(!_thread.Join(2000)) {
 	 Module1.PostThreadMessageA(_map->threadId,0,0,0); /* summon it */
 	 if(!_thread.Join(2000)) {

@@ -226,7 +226,7 @@ partial class TelsalinNamespace {
 
       for(Pocket *a=GetAtts(Fn);a!=null;a=a->next){
 	 uint ns = a->ns;
-	 if(0!=ns && string.Equals(Module1.PockToString(ns),builder.Name)) {
+	 if(0!=ns && string.Equals(Module1.PockToString((Pocket*)ns),builder.Name)) {
 	    CustomAttributeBuilder abuilder =  Module1.GetAttribute(sdyalog,a);
 	    if(abuilder!=null) builder.SetCustomAttribute(abuilder);
 	 }

@@ -9,5 +9,8 @@ namespace Telsalin {
 
       public ByRefException(string msg):base(msg) {
       }
+
+      public ByRefException():base("The by-reference argument cannot be handled.") {
+      }
    }
 }

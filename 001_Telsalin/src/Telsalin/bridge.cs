@@ -179,32 +179,32 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
 
     public unsafe void* Load(sTelsalinInterfaces* sdyalog, void* ass, sbyte* name, void* type, LOCALP* Args)
     {
-        return Module1._Load(sdyalog, ass, name, type, Args, 0);
+        return Module1._Load(sdyalog, ass, name, type, Args, null);
     }
 
     public unsafe int CallMethod(sTelsalinInterfaces* sdyalog, void* handle, void* methods, LOCALP* args, int baseref)
     {
-        return Module1._CallMethod(sdyalog, handle, methods, args, baseref, 0);
+        return Module1._CallMethod(sdyalog, handle, methods, args, baseref, null);
     }
 
     public unsafe int GetProperty(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        return Module1._GetProperty(sdyalog, handle, method, args, 0);
+        return Module1._GetProperty(sdyalog, handle, method, args, null);
     }
 
     public unsafe int SetProperty(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args, int indexable)
     {
-        return Module1._SetProperty(sdyalog, handle, method, args, 0, indexable);
+        return Module1._SetProperty(sdyalog, handle, method, args, null, indexable);
     }
 
     public unsafe int GetField(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        return Module1._GetField(sdyalog, handle, method, args, 0);
+        return Module1._GetField(sdyalog, handle, method, args, null);
     }
 
     public unsafe int SetField(sTelsalinInterfaces* sdyalog, void* handle, void* method, LOCALP* args)
     {
-        return Module1._SetField(sdyalog, handle, method, args, 0);
+        return Module1._SetField(sdyalog, handle, method, args, null);
     }
 
     public unsafe int SetEventHandler(sTelsalinInterfaces* sdyalog, void* handle, int idx, void* events, int inst, int cls, sbyte* name, sbyte* fn)
@@ -308,7 +308,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
         // written only when both the slot and the type exist.
         if (handle != null && type != null)
         {
-            *(int*)handle = Module1.SaveObject(type);
+            *(int*)handle = (int)Module1.SaveObject(type);
         }
         return (!(type == null)) ? 1 : 0;
     }
@@ -587,7 +587,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
     public unsafe void* GetControlHandle(sTelsalinInterfaces* sdyalog, void* handle)
     {
         object savedObject = Module1.GetSavedObject(handle);
-        return Module1.WinFormsGetControlHandle(savedObject);
+        return (void*)Module1.WinFormsGetControlHandle(savedObject);
     }
 
     public unsafe Pocket* GetMembers(sTelsalinInterfaces* sdyalog, void* handle, void* type, int classes, int NonPublic)
@@ -756,7 +756,7 @@ namespace Telsalin
         {
             // The first four bytes of the LOCALP are read as an int and passed as the pocket; -1
             // and _type steer the conversion toward the declared type.
-            Value = Module1.PockToType(sdyalog, *(int*)lp, -1, _type);
+            Value = Module1.PockToType(sdyalog, lp->lp, -1, _type);
         }
 
         public static string[] ToStringVector(object obj)
@@ -801,6 +801,16 @@ internal class TelsalinErrorException : Exception
 internal class MetadataReader
 {
     public unsafe sTelsalinInterfaces* sdyalog;
+
+    public unsafe MetadataReader(sTelsalinInterfaces* _sdyalog)
+    {
+        sdyalog = _sdyalog;
+    }
+
+    public int ReadAssembly(Assembly Ass)
+    {
+        throw new NotImplementedException();
+    }
 
     public string GetAssemblyName(Assembly Ass)
     {
@@ -940,7 +950,7 @@ public partial class ToTelsalin
             Module1.CopyFileA(fNameNoSkipObject, fNameObject, 0);
             // The handle is opened before LoadLibraryA and closed after it, so it stays open
             // across the load; the values passed are taken as given.
-            void* hObject = Module1.CreateFileA(fNameObject, 256u, 1u, 0, 3u, 67108864u, 0);
+            void* hObject = Module1.CreateFileA(fNameObject, 256u, 1u, null, 3u, 67108864u, null);
             HINSTANCE__* result = Module1.LoadLibraryA(fNameObject);
             Module1.CloseHandle(hObject);
             IntPtr ptr = default(IntPtr);

@@ -1,0 +1,124 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// One 4-byte word of the interpreter's memory. A pocket is an array of these words: word 0 its
+/// length in words, word 2 the type cell, the shape words from word 3 (one per axis) and then the
+/// data. Addresses the interpreter stores in a word are 32 bits, so its memory lies below 4 GB.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+public unsafe struct Pocket {
+   public int word;
+
+   public static implicit operator int(Pocket p) { return p.word; }
+   public static explicit operator uint(Pocket p) { return (uint)p.word; }
+   public static explicit operator Pocket*(Pocket p) { return (Pocket*)(uint)p.word; }
+   public static explicit operator sbyte*(Pocket p) { return (sbyte*)(uint)p.word; }
+
+   /// <summary>
+   /// The type cell, word 2: bits 0-3 the kind, 4-7 the rank, 8-11 the element type.
+   /// </summary>
+   public int _o_i_nsr__cell {
+      get { fixed (Pocket* self = &this) return self[2].word; }
+      set { fixed (Pocket* self = &this) self[2].word = value; }
+   }
+
+   /// <summary>
+   /// An attribute pocket (the list that GetAtts gives) is a nested vector of at least four
+   /// items: word 3 is its shape, word 4 the next attribute of the list (0 at the end), word 5
+   /// the parameter name it belongs to (0 for the member itself), word 6 the attribute's type
+   /// name and word 7 its arguments.
+   /// </summary>
+   public Pocket* next {
+      get { fixed (Pocket* self = &this) return (Pocket*)self[4]; }
+   }
+
+   public uint ns {
+      get { fixed (Pocket* self = &this) return (uint)self[5].word; }
+   }
+}
+
+/// <summary>
+/// An interpreter local: a slot that holds a pocket, read and written by the bridge.
+/// </summary>
+public unsafe struct LOCALP {
+   public Pocket* lp;
+}
+
+/// <summary>
+/// The request block of FindMethodMatch/InvokeMethodMatch and FindPropMatch/InvokePropMatch.
+/// tagNET_FROM_APL, tagNET_FROM_APL1 and tagNET_FROM_APL2 are three views of one block and share
+/// its offsets.
+/// </summary>
+[StructLayout(LayoutKind.Explicit, Size = 64)]
+public unsafe struct tagNET_FROM_APL {
+   [FieldOffset(0)] public ThreadMap* map;
+   [FieldOffset(8)] public int object_id;
+   [FieldOffset(32)] public int native_pointer;
+   [FieldOffset(36)] public int return_object;
+   [FieldOffset(40)] public int return_type;
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 64)]
+public unsafe struct tagNET_FROM_APL1 {
+   [FieldOffset(8)] public int object_id;
+   [FieldOffset(12)] public int class_id;
+   [FieldOffset(16)] public int instance;
+   [FieldOffset(20)] public int byref_object_id;
+   [FieldOffset(24)] public int is_base;
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 64)]
+public unsafe struct tagNET_FROM_APL2 {
+   [FieldOffset(28)] public int index;
+}
+
+/// <summary>
+/// The interpreter's record of a .NET thread made by CreateNetThread.
+/// </summary>
+public unsafe struct ThreadMap {
+   public int del_thunks;
+   public void* hDelegates;
+   public uint threadId;
+   public void* hSem;
+   public int thread_obj;
+   public int rslt_obj;
+   public int rexc_obj;
+   public int SIGNAL;
+}
+
+/// <summary>
+/// The services the interpreter offers the bridge. Each member is a native-callable function
+/// pointer that the interpreter fills in.
+/// </summary>
+public unsafe struct ITelsalin {
+}
+
+public unsafe struct ITelsalinObjects {
+}
+
+/// <summary>
+/// GetPocket(words): a new pocket of that many words from the interpreter's memory, zeroed but
+/// for word 0, its length.
+/// </summary>
+public unsafe struct ITelsalinMemoryManager {
+   public void* GetPocket;
+}
+
+public unsafe struct ITelsalinTranslate {
+}
+
+public unsafe struct ITelsalinSync {
+}
+
+public struct _RTL_CRITICAL_SECTION {
+}
+
+public struct HINSTANCE__ {
+}
+
+public struct HKEY__ {
+}
+
+public struct _SECURITY_ATTRIBUTES {
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Reflection;
+
+public partial class ToTelsalin {
+
+    private int _ToTelsalin(Assembly ass, string name, int dbg, Type t) {
+        throw new NotImplementedException();
+    }
+}
