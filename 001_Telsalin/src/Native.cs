@@ -92,6 +92,12 @@ public unsafe struct ThreadMap {
 /// pointer that the interpreter fills in.
 /// </summary>
 public unsafe struct ITelsalin {
+   /// <summary>int CallFunction(sbyte* name, Pocket* left, Pocket* right, LOCALP* result): runs
+   /// the named interpreter function (monadic when left is null, niladic when right is null too)
+   /// and leaves its result in result->lp; gives 0, or the interpreter's error number.</summary>
+   public void* CallFunction;
+   /// <summary>void Output(ushort* text, int length): writes text to the session.</summary>
+   public void* Output;
 }
 
 public unsafe struct ITelsalinObjects {

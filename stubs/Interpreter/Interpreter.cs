@@ -60,12 +60,14 @@ namespace Stubs {
          Block->sync = (ITelsalinSync*)Alloc(Math.Max(8, sizeof(ITelsalinSync)));
          Block->semap = (_RTL_CRITICAL_SECTION*)Alloc(Math.Max(8, sizeof(_RTL_CRITICAL_SECTION)));
          Block->memory->GetPocket = Service(new GetPocketFn(GetPocket));
+         Block->telsalin->CallFunction = Service(new CallFunctionFn(CallFunction));
+         Block->telsalin->Output = Service(new OutputFn(Output));
       }
 
       /// <summary>
       /// A native-callable pointer for a service; the delegate is kept alive with the interpreter.
       /// </summary>
-      void* Service(Delegate d) {
+      internal void* Service(Delegate d) {
          services.Add(d);
          return (void*)Marshal.GetFunctionPointerForDelegate(d);
       }
