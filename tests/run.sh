@@ -3,6 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Telsalin.sln -nologo -v q || exit 1
+mono examples/Session/bin/Debug/net48/Session.exe >/dev/null || { echo "the example session failed"; exit 1; }
 out=tests/Telsalin.Tests/bin/Debug/net48
 log=$(mktemp)
 mono "$out/runner/xunit.console.exe" "$out/Telsalin.Tests.dll" -noshadow -parallel none 2>&1 | tee "$log"

@@ -13,21 +13,43 @@ unsafe partial class Module1 {
 		return((void*)(IntPtr)gc);
 	}
 
+	/// <summary>
+	/// A second normal handle to the object that the handle holds; each is freed on its own.
+	/// </summary>
 	public static unsafe void* DupSavedObject(void* i) {
-		throw new NotImplementedException();
+		return(SaveObject(GetSavedObject(i)));
 	}
 
 	/// <summary>
-	/// The entry table for the interpreter.
+	/// The entry table for the interpreter. With a domain name the table is made in an AppDomain
+	/// of that name, whose handle goes back in idomain for BinAppDomain.
 	/// </summary>
 	public static unsafe int _InitBridge(int sdyalog, sbyte* name, void** idomain) {
 		if (name == null)
 			return(GetDelegateThunks((sTelsalinInterfaces*)sdyalog));
-		throw new NotImplementedException();
+		AppDomain ad = AppDomain.CreateDomain(new string(name), null, AppDomain.CurrentDomain.SetupInformation);
+		Type t = typeof(ToTelsalinDelegates);
+		ToTelsalinDelegates d = (ToTelsalinDelegates)ad.CreateInstanceAndUnwrap(t.Assembly.FullName, t.FullName);
+		d.SetThunks((sTelsalinInterfaces*)sdyalog);
+		*idomain = SaveObject(ad);
+		return(d.GetThunksAndStick());
 	}
 
+	static int crt_lock;
+	internal static int crt_initialized;
+
+	/// <summary>
+	/// The C runtime's setup for this module, run once: the lock is taken by spinning on
+	/// InterlockedExchange, and the CRT's entry runs for the process attach (1).
+	/// </summary>
 	public static void __crt_dll_initialize() {
-		throw new NotImplementedException();
+		fixed (int* l = &crt_lock) {
+			while (InterlockedExchange(l, 1) != 0)
+				Sleep(1);
+			if (crt_initialized == 0)
+				crt_initialized = _DllMainCRTStartup((void*)Marshal.GetHINSTANCE(typeof(Module1).Module), 1, null);
+			InterlockedExchange(l, 0);
+		}
 	}
 }
 
@@ -69,7 +91,7 @@ public partial class ToTelsalinDelegates {
 		ILGenerator il = dm.GetILGenerator();
 		il.Emit(OpCodes.Ldarg_0);
 		for (int i = 0; i < from.Length; i++) {
-			il.Emit(OpCodes.Ldarg, i + 1);
+			il.Emit(OpCodes.Ldarg, (short)(i + 1));
 			if (from[i].ParameterType.IsByRef || from[i].ParameterType != target.GetParameters()[i].ParameterType)
 				il.Emit(OpCodes.Conv_U);
 		}

@@ -1,6 +1,7 @@
 // Part of the interpreter stand-in: the interpreter's side of the bridge's entry table.
 using System;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 
 namespace Stubs {
@@ -11,14 +12,21 @@ namespace Stubs {
       /// </summary>
       public int Thunks;
 
+      /// <summary>
+      /// The handle of the AppDomain that InitBridge made when given a domain name, for BinAppDomain.
+      /// </summary>
+      public void* Domain;
+
       static readonly FieldInfo[] EntryFields = typeof(ToTelsalinDelegates.delegates_DotNetFns).GetFields();
 
       /// <summary>
-      /// Starts the bridge through its entry, as the interpreter does when it loads it.
+      /// Starts the bridge through its entry, as the interpreter does when it loads it; with a
+      /// domain name, in an AppDomain of that name.
       /// </summary>
-      public int Start() {
-         void* domain = null;
-         Thunks = Module1.InitBridge((int)Block, null, &domain);
+      public int Start(string domain = null) {
+         void* d = null;
+         Thunks = Module1.InitBridge((int)Block, domain == null ? null : Str(domain), &d);
+         Domain = d;
          Module1_SetUnicodeTable();
          return Thunks;
       }
@@ -29,14 +37,29 @@ namespace Stubs {
       }
 
       /// <summary>
-      /// The entry of that name, callable as its del_ type.
+      /// The entry of that name, callable as its del_ type: a native call through its function
+      /// pointer, as the interpreter makes it (so it also reaches a table made in another domain).
       /// </summary>
       public T Entry<T>(string name) where T : class {
          int i = Array.FindIndex(EntryFields, f => f.Name == name);
          if (i < 0)
             throw new ArgumentException("no such entry: " + name);
          IntPtr fp = ((IntPtr*)(uint)Thunks)[i];
-         return (T)(object)Marshal.GetDelegateForFunctionPointer(fp, typeof(T));
+         MethodInfo invoke = typeof(T).GetMethod("Invoke");
+         Type[] ps = Array.ConvertAll(invoke.GetParameters(), p => p.ParameterType);
+         DynamicMethod dm = new DynamicMethod(name, invoke.ReturnType, ps, typeof(Interpreter).Module, true);
+         ILGenerator il = dm.GetILGenerator();
+         for (int a = 0; a < ps.Length; a++) {
+            il.Emit(OpCodes.Ldarg, (short)a);
+            if (ps[a].IsByRef)
+               il.Emit(OpCodes.Conv_U);
+         }
+         il.Emit(OpCodes.Ldc_I8, (long)fp);
+         il.Emit(OpCodes.Conv_I);
+         il.EmitCalli(OpCodes.Calli, CallingConvention.StdCall, invoke.ReturnType,
+            Array.ConvertAll(ps, p => p.IsByRef ? typeof(IntPtr) : p));
+         il.Emit(OpCodes.Ret);
+         return (T)(object)dm.CreateDelegate(typeof(T));
       }
 
       /// <summary>

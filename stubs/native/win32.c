@@ -108,6 +108,14 @@ int HeapFree(void *heap, unsigned int flags, void *p) {
 
 unsigned int GetCurrentThreadId(void) { return (unsigned int)syscall(SYS_gettid); }
 
+void Sleep(unsigned int ms) { usleep(ms * 1000u); }
+
+int InterlockedExchange(int *target, int value) { return __atomic_exchange_n(target, value, __ATOMIC_SEQ_CST); }
+
+/* The C runtime's DLL entry: here the C runtime is the C library, which the loader has already
+ * set up for the process, so every call (attach or detach) has nothing left to run and succeeds. */
+int _DllMainCRTStartup(void *instance, unsigned int reason, void *reserved) { return 1; }
+
 void *LoadLibraryA(const char *name) { return dlopen(name, RTLD_NOW | RTLD_GLOBAL); }
 
 void *CreateFileA(const char *name, unsigned int access, unsigned int share, void *sa,
