@@ -5,7 +5,10 @@ cd "$(dirname "$0")/.."
 dotnet build Telsalin.sln -nologo -v q || exit 1
 out=tests/Telsalin.Tests/bin/Debug/net48
 log=$(mktemp)
-mono "$out/runner/xunit.console.exe" "$out/Telsalin.Tests.dll" -noshadow -parallel none 2>&1 | tee "$log"
+# Windows Forms needs an X display: without one, the runner gets one from Xvfb.
+x=""
+[ -n "${DISPLAY:-}" ] || x="xvfb-run -a"
+$x mono "$out/runner/xunit.console.exe" "$out/Telsalin.Tests.dll" -noshadow -parallel none 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 line=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$log" | tail -1)
 total=$(echo "$line" | sed 's/Total: \([0-9]*\).*/\1/')

@@ -225,3 +225,104 @@ int PostThreadMessageA(unsigned int thread, unsigned int msg, unsigned int wpara
     snprintf(path, sizeof path, "/proc/self/task/%u", thread);
     return stat(path, &st) == 0;
 }
+
+/* advapi32's registry, read from a settings store on disk: the folder that the environment
+ * variable TELSALIN_REGISTRY names holds one folder per predefined root (HKEY_LOCAL_MACHINE, ...),
+ * a key is a folder under it (its path with '/' for '\'), and a value is a file in the key's
+ * folder holding the value's string (REG_SZ). Without the variable no key exists. */
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_MORE_DATA 234
+#define REG_SZ 1u
+
+typedef struct key {
+    int kind;
+    char path[4096];
+} key;
+
+enum { K_KEY = 3 };
+
+static const char *const roots[] = {"HKEY_CLASSES_ROOT", "HKEY_CURRENT_USER", "HKEY_LOCAL_MACHINE",
+                                    "HKEY_USERS", "HKEY_PERFORMANCE_DATA", "HKEY_CURRENT_CONFIG"};
+
+/* The root's index for a predefined key (0x80000000 + n, sign-extended or not), else -1. */
+static int root_of(void *k) {
+    unsigned long v = (unsigned long)k;
+    if ((v >> 32 == 0 || v >> 32 == 0xFFFFFFFFul) && (unsigned int)v >= 0x80000000u &&
+        (unsigned int)v < 0x80000000u + sizeof roots / sizeof *roots)
+        return (int)((unsigned int)v - 0x80000000u);
+    return -1;
+}
+
+/* The folder of an open key or of a predefined root. */
+static const char *key_path(void *k, char *buf, size_t size) {
+    const char *store = getenv("TELSALIN_REGISTRY");
+    int r = root_of(k);
+    if (r >= 0) {
+        if (store == NULL)
+            return NULL;
+        snprintf(buf, size, "%s/%s", store, roots[r]);
+        return buf;
+    }
+    return k != NULL && ((key *)k)->kind == K_KEY ? ((key *)k)->path : NULL;
+}
+
+int RegOpenKeyExA(void *parent, const char *sub, unsigned int options, unsigned int sam, void **result) {
+    char buf[4096];
+    struct stat st;
+    const char *dir = key_path(parent, buf, sizeof buf);
+    if (dir == NULL)
+        return root_of(parent) >= 0 ? ERROR_FILE_NOT_FOUND : ERROR_INVALID_HANDLE;
+    key *k = calloc(1, sizeof *k);
+    k->kind = K_KEY;
+    snprintf(k->path, sizeof k->path, "%s/%s", dir, sub ? sub : "");
+    for (char *c = k->path; *c; c++)
+        if (*c == '\\')
+            *c = '/';
+    if (stat(k->path, &st) != 0 || !S_ISDIR(st.st_mode)) {
+        free(k);
+        return ERROR_FILE_NOT_FOUND;
+    }
+    *result = k;
+    return 0;
+}
+
+int RegQueryValueExA(void *k, const char *name, unsigned int *reserved, unsigned int *type,
+                     unsigned char *data, unsigned int *size) {
+    char buf[4096], file[8192];
+    struct stat st;
+    const char *dir = key_path(k, buf, sizeof buf);
+    if (dir == NULL)
+        return ERROR_INVALID_HANDLE;
+    snprintf(file, sizeof file, "%s/%s", dir, name ? name : "");
+    int fd = open(file, O_RDONLY);
+    if (fd < 0 || fstat(fd, &st) != 0 || !S_ISREG(st.st_mode)) {
+        if (fd >= 0)
+            close(fd);
+        return ERROR_FILE_NOT_FOUND;
+    }
+    unsigned int need = (unsigned int)st.st_size + 1, have = size ? *size : 0;
+    int rc = 0;
+    if (type)
+        *type = REG_SZ;
+    if (data != NULL && have < need)
+        rc = ERROR_MORE_DATA;
+    else if (data != NULL) {
+        ssize_t n = read(fd, data, (size_t)st.st_size);
+        data[n > 0 ? n : 0] = 0;
+        need = (unsigned int)(n > 0 ? n : 0) + 1;
+    }
+    if (size)
+        *size = need;
+    close(fd);
+    return rc;
+}
+
+int RegCloseKey(void *k) {
+    if (root_of(k) >= 0)
+        return 0;
+    if (k == NULL || ((key *)k)->kind != K_KEY)
+        return ERROR_INVALID_HANDLE;
+    free(k);
+    return 0;
+}
