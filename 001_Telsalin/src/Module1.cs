@@ -310,7 +310,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int _IsEvent(Type t, sbyte* name) {
-		return(t.FindMembers(MemberTypes.Event, (BindingFlags)0, Type.FilterName, new string(name)
+		return(t.FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, new string(name)
 	).Length);
 	}
 

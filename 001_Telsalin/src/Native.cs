@@ -101,6 +101,9 @@ public unsafe struct ITelsalin {
 }
 
 public unsafe struct ITelsalinObjects {
+   /// <summary>void AddType(ushort* name, int nameLength, ushort* assembly, int assemblyLength):
+   /// tells the interpreter of a .NET type by its full name and its assembly's name.</summary>
+   public void* AddType;
 }
 
 /// <summary>

@@ -62,6 +62,7 @@ namespace Stubs {
          Block->memory->GetPocket = Service(new GetPocketFn(GetPocket));
          Block->telsalin->CallFunction = Service(new CallFunctionFn(CallFunction));
          Block->telsalin->Output = Service(new OutputFn(Output));
+         Block->objects->AddType = Service(new MetadataReader.AddTypeFn(AddType));
       }
 
       /// <summary>

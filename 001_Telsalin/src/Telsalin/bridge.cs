@@ -807,9 +807,39 @@ internal class MetadataReader
         sdyalog = _sdyalog;
     }
 
-    public int ReadAssembly(Assembly Ass)
+    // Under Mono a pointer made from a managed delegate gives that delegate back, so the stand-in
+    // offers AddType through this same type.
+    internal unsafe delegate void AddTypeFn(ushort* name, int nameLength, ushort* assembly, int assemblyLength);
+
+    /// <summary>
+    /// Tells the interpreter of each public type of the assembly (its full name and the assembly's
+    /// name) through its AddType service, and gives their count; an assembly whose types can't be
+    /// listed (one being built, say) gives 0.
+    /// </summary>
+    public unsafe int ReadAssembly(Assembly Ass)
     {
-        throw new NotImplementedException();
+        Type[] types;
+        try
+        {
+            types = Ass.GetExportedTypes();
+        }
+        catch (Exception)
+        {
+            return 0;
+        }
+        AddTypeFn add = (AddTypeFn)Marshal.GetDelegateForFunctionPointer((IntPtr)sdyalog->objects->AddType, typeof(AddTypeFn));
+        string assembly = GetAssemblyName(Ass);
+        fixed (char* a = assembly)
+        {
+            foreach (Type t in types)
+            {
+                fixed (char* n = t.FullName)
+                {
+                    add((ushort*)n, t.FullName.Length, (ushort*)a, assembly.Length);
+                }
+            }
+        }
+        return types.Length;
     }
 
     public string GetAssemblyName(Assembly Ass)
