@@ -88,6 +88,15 @@ public unsafe struct ThreadMap {
 }
 
 /// <summary>
+/// The forms of the interpreter's services, as the bridge calls them. The interpreter offers each
+/// service through a delegate of the same form (under Mono a function pointer made from a delegate
+/// gives that delegate back).
+/// </summary>
+internal unsafe delegate Pocket* GetPocketFn(int words);
+internal unsafe delegate int CallFunctionFn(sbyte* name, Pocket* left, Pocket* right, LOCALP* result);
+internal unsafe delegate void OutputFn(ushort* text, int length);
+
+/// <summary>
 /// The services the interpreter offers the bridge. Each member is a native-callable function
 /// pointer that the interpreter fills in.
 /// </summary>

@@ -30,9 +30,6 @@ namespace Stubs {
             functions[name] = f;
       }
 
-      delegate int CallFunctionFn(sbyte* name, Pocket* left, Pocket* right, LOCALP* result);
-      delegate void OutputFn(ushort* text, int length);
-
       int CallFunction(sbyte* name, Pocket* left, Pocket* right, LOCALP* result) {
          Function f;
          lock (functions)

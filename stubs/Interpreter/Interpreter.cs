@@ -48,9 +48,6 @@ namespace Stubs {
       public readonly sTelsalinInterfaces* Block;
       readonly List<Delegate> services = new List<Delegate>();
 
-      [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-      delegate Pocket* GetPocketFn(int words);
-
       public Interpreter() {
          Block = (sTelsalinInterfaces*)Alloc(sizeof(sTelsalinInterfaces));
          Block->telsalin = (ITelsalin*)Alloc(Math.Max(8, sizeof(ITelsalin)));
