@@ -178,7 +178,7 @@ namespace Telsalin.Compiler{
 							Inside++;
 						}
 						
-						b.Append('\"');
+						b.Append(valAsChars[i] == '\'' ? "''" : "\"");	// A quote is doubled
 						Last = 0;					// Not followed by comma
 						break;
 
@@ -1625,7 +1625,7 @@ namespace Telsalin.Compiler{
                     AV.Write(Output, AV.I.Caret);
 					break;
 				case CodeBinaryOperatorType.BitwiseOr:
-                    AV.Write(Output, AV.I.Caret);
+                    AV.Write(Output, AV.I.Or);
 					break;
 				case CodeBinaryOperatorType.BooleanAnd:
                     AV.Write(Output, AV.I.And);

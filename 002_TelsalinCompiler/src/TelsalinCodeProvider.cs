@@ -1,4 +1,6 @@
+using System.CodeDom;
 using System.CodeDom.Compiler;
+using System.IO;
 
 namespace Telsalin.Compiler
 {
@@ -24,5 +26,8 @@ namespace Telsalin.Compiler
 		public override ICodeCompiler CreateCompiler() { return generator; }
 
 		public override ICodeGenerator CreateGenerator() { return generator; }
+
+		public override void GenerateCodeFromMember(CodeTypeMember member, TextWriter writer, CodeGeneratorOptions options)
+		{ generator.GenerateCodeFromMember(member, writer, options); }
 	}
 }
