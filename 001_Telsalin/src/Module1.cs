@@ -1483,7 +1483,7 @@ unsafe partial class Module1 {
 				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
 			}
 			else {
-				ushort c = (ushort)((ch++)[0]);
+				ushort c = (ushort)(TelsalinNet.AV.ToUnicode((byte)((ch++)[0])));
 				array.SetValue((char)(c), dummyIndex);
 			}
 			// This is the same odometer step as CopyArray: the last axis moves fastest and carries

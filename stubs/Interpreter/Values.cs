@@ -121,7 +121,7 @@ namespace Stubs {
          }
          Type t = et == Char ? typeof(char) : et == Bool ? typeof(bool) : et == Double ? typeof(double)
             : et == Nested ? typeof(object) : typeof(int);
-         Array a = Array.CreateInstance(t, shape);
+         Array a = Array.CreateInstance(t, shape.Length == 0 ? new[] { 1 } : shape);
          int[] index = new int[shape.Length];
          for (int i = 0; i < a.Length; i++) {
             object o;

@@ -754,8 +754,8 @@ namespace Telsalin
 
         public unsafe void SetValue(sTelsalinInterfaces* sdyalog, LOCALP* lp)
         {
-            // The first four bytes of the LOCALP are read as an int and passed as the pocket; -1
-            // and _type steer the conversion toward the declared type.
+            // The LOCALP's pocket is passed whole (-1), and _type steers the conversion toward the
+            // declared type.
             Value = Module1.PockToType(sdyalog, lp->lp, -1, _type);
         }
 
