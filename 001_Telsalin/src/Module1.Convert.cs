@@ -9,9 +9,6 @@ using TelsalinNetUtils=TelsalinNet.Utils;
 
 unsafe partial class Module1 {
 
-	[UnmanagedFunctionPointer(CallingConvention.StdCall)]
-	delegate Pocket* del_GetPocket(int words);
-
 	delegate object PockConverter(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t);
 
 	/// <summary>
@@ -71,9 +68,8 @@ unsafe partial class Module1 {
 			}
 			cell = ((e == 6) ? 15 : 7) | (rank << 4) | (e << 8);
 		}
-		// Invoked as a Delegate: Mono gives back the delegate that made the pointer, of its own type.
-		Delegate getPocket = Marshal.GetDelegateForFunctionPointer((IntPtr)sdyalog->memory->GetPocket, typeof(del_GetPocket));
-		Pocket* p = (Pocket*)Pointer.Unbox(getPocket.DynamicInvoke(3 + rank + (bytes + 3) / 4));
+		GetPocketFn getPocket = (GetPocketFn)Marshal.GetDelegateForFunctionPointer((IntPtr)sdyalog->memory->GetPocket, typeof(GetPocketFn));
+		Pocket* p = getPocket(3 + rank + (bytes + 3) / 4);
 		p->_o_i_nsr__cell = cell;
 		if (a == null) {
 			object h = 0;

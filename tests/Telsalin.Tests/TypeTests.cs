@@ -27,7 +27,6 @@ public class Derived6 : Base6 {
 
 // Jobs 2 and 5: types, assemblies and member descriptions, through the entry table.
 public unsafe class TypeTests {
-   const string Issue4 = "waits for issue 4 (ObjectToPock)";
    static readonly Interpreter apl = Started();
 
    static Interpreter Started() {
@@ -204,7 +203,7 @@ public unsafe class TypeTests {
       return ((object[])Interpreter.Read(p)).Cast<string>().ToArray();
    }
 
-   [Fact(Skip = Issue4)]
+   [Fact]
    public void ListsTheMembersOfATypeOnce() {
       string[] names = Members(Save(new StringBuilder()), null, MemberTypes.Method | MemberTypes.Property);
       Assert.Single(names, "Append");
@@ -217,7 +216,7 @@ public unsafe class TypeTests {
       Assert.Equal(new[] { "F" }, Members(null, t, MemberTypes.Field, 0, int.MinValue));
    }
 
-   [Fact(Skip = Issue4)]
+   [Fact]
    public void LeavesOutTheBridgesOwnMembers() {
       TypeBuilder tb = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Ours6"), AssemblyBuilderAccess.Run)
          .DefineDynamicModule("Ours6").DefineType("Ours6", TypeAttributes.Public);
@@ -226,7 +225,7 @@ public unsafe class TypeTests {
       Assert.Equal(new[] { "M" }, Members(null, Save(tb.CreateType()), MemberTypes.Method).Except(typeof(object).GetMethods().Select(m => m.Name)));
    }
 
-   [Fact(Skip = Issue4)]
+   [Fact]
    public void GivesTheClassTree() {
       LOCALP* r = Interpreter.Local(null);
       Assert.Equal(1, E<del_GetClassTree>("GetClassTree")(ref *apl.Block, Save(new ArrayList()), null, r));
@@ -242,7 +241,7 @@ public unsafe class TypeTests {
       return r->lp;
    }
 
-   [Fact(Skip = Issue4)]
+   [Fact]
    public void GivesTheStackLineByLine() {
       del_GetNthStackSection nth = E<del_GetNthStackSection>("GetNthStackSection");
       List<string> lines = new List<string>();
