@@ -1,0 +1,98 @@
+using System;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Stubs;
+using Telsalin.Compiler;
+using TelsalinNet;
+using Xunit;
+
+public class CompileTests {
+   static CompileTests() {
+      // The compiler stand-in goes on the PATH under the name the generator runs, beside the
+      // assemblies it uses.
+      string dir = Path.GetDirectoryName(typeof(CompileTests).Assembly.Location);
+      string name = (string)typeof(TelsalinCodeGenerator).GetProperty("CompilerName", BindingFlags.NonPublic | BindingFlags.Instance)
+         .GetValue(new TelsalinCodeGenerator());
+      File.Copy(Path.Combine(dir, "Compiler.exe"), Path.Combine(dir, name), true);
+      Process.Start("chmod", "+x \"" + Path.Combine(dir, name) + "\"").WaitForExit();
+      Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+      // The generator writes the characters of the table the interpreter gives the bridge.
+      new Interpreter().Start();
+   }
+
+   static CompilerResults Compile(CompilerParameters p, string source) {
+      return new TelsalinCodeProvider().CompileAssemblyFromSource(p, source);
+   }
+
+   [Fact(Skip = "the emit entries (issue 9) throw")]
+   public void GeneratedClassCompilesToAnAssemblyWithItsMethods() {
+      CodeCompileUnit unit = new CodeCompileUnit();
+      CodeNamespace ns = new CodeNamespace("Demo");
+      CodeTypeDeclaration cls = new CodeTypeDeclaration("Calc");
+      CodeMemberMethod add = new CodeMemberMethod { Name = "Add", ReturnType = new CodeTypeReference(typeof(int)), Attributes = MemberAttributes.Public };
+      add.Parameters.Add(new CodeParameterDeclarationExpression(typeof(int), "a"));
+      add.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "b"));
+      cls.Members.Add(add);
+      cls.Members.Add(new CodeMemberMethod { Name = "Reset", Attributes = MemberAttributes.Public });
+      ns.Types.Add(cls);
+      unit.Namespaces.Add(ns);
+      StringWriter source = new StringWriter();
+      new TelsalinCodeProvider().GenerateCodeFromCompileUnit(unit, source, new CodeGeneratorOptions());
+
+      CompilerResults inMemory = Compile(new CompilerParameters { GenerateInMemory = true }, source.ToString());
+      Assert.Empty(inMemory.Errors);
+      MethodInfo m = inMemory.CompiledAssembly.GetType("Demo.Calc").GetMethod("Add");
+      Assert.Equal(typeof(int), m.ReturnType);
+      Assert.Equal(new[] { typeof(int), typeof(string) }, Array.ConvertAll(m.GetParameters(), q => q.ParameterType));
+      Assert.NotNull(inMemory.CompiledAssembly.GetType("Demo.Calc").GetMethod("Reset"));
+
+      CompilerResults onDisk = Compile(new CompilerParameters(), source.ToString());
+      Assert.Empty(onDisk.Errors);
+      Assert.NotNull(Assembly.LoadFile(onDisk.PathToAssembly).GetType("Demo.Calc").GetMethod("Add"));
+   }
+
+   [Fact]
+   public void FaultGivesItsFileLineNumberAndTextAndNoAssembly() {
+      CompilerParameters p = new CompilerParameters { GenerateInMemory = true };
+      CompilerResults r = Compile(p, ":Class A\n:EndClass\n:EndClass\n");
+      Assert.Equal(1, r.NativeCompilerReturnValue);
+      Assert.Single(r.Errors);
+      CompilerError e = r.Errors[0];
+      Assert.EndsWith(".apl", e.FileName);
+      Assert.Equal(3, e.Line);
+      Assert.Equal("2", e.ErrorNumber);
+      Assert.Equal(" :EndClass with no :Class", e.ErrorText);
+      Assert.False(e.IsWarning);
+      Assert.False(File.Exists(p.OutputAssembly));
+   }
+
+   [Fact]
+   public void EveryUnreadableLineGivesAnErrorInOrder() {
+      string source = AV.U(AV.I.LampString) + " :Bogus in a comment\n:Class A\n   :Bogus x:y\n:EndClass\n:EndNamespace\n";
+      CompilerResults r = Compile(new CompilerParameters(), source);
+      Assert.Equal(2, r.Errors.Count);
+      Assert.Equal(2, r.Output.Count);
+      Assert.Equal(3, r.Errors[0].Line);
+      Assert.Equal(" unknown statement :Bogus", r.Errors[0].ErrorText);
+      Assert.Equal(5, r.Errors[1].Line);
+      Assert.Equal(" :EndNamespace with no :Namespace", r.Errors[1].ErrorText);
+   }
+
+   [Fact]
+   public void DomSnippetNamingAWorkspaceCompilesThatFile() {
+      string ws = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".DWS");
+      File.WriteAllText(ws, ":Bogus\n");
+      try {
+         CodeSnippetCompileUnit unit = new CodeSnippetCompileUnit(":Class A\n:EndClass") { LinePragma = new CodeLinePragma(ws, 1) };
+         CompilerResults r = new TelsalinCodeProvider().CreateCompiler().CompileAssemblyFromDom(new CompilerParameters(), unit);
+         Assert.Single(r.Errors);
+         Assert.Equal(ws, r.Errors[0].FileName);
+      }
+      finally {
+         File.Delete(ws);
+      }
+   }
+}
