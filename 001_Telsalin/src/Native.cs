@@ -24,10 +24,10 @@ public unsafe struct Pocket {
    }
 
    /// <summary>
-   /// An attribute pocket (the list that GetAtts gives) is a nested vector of at least four
-   /// items: word 3 is its shape, word 4 the next attribute of the list (0 at the end), word 5
-   /// the parameter name it belongs to (0 for the member itself), word 6 the attribute's type
-   /// name and word 7 its arguments.
+   /// An attribute pocket (the list that GetAtts gives; Emit.cs gives the other pockets of
+   /// emitting) is a nested vector of four items: word 3 is its shape, word 4 the next attribute
+   /// of the list (0 at the end), word 5 the parameter name it belongs to (0 for the member
+   /// itself), word 6 the attribute's type name and word 7 its arguments.
    /// </summary>
    public Pocket* next {
       get { fixed (Pocket* self = &this) return (Pocket*)self[4]; }

@@ -335,7 +335,7 @@ partial class TelsalinWorkspace {
 }
 
 public class TelsalinDelegateAssembly {
-   static AssemblyBuilder _assembly;
+   internal static AssemblyBuilder _assembly;
 
    public static AssemblyBuilder GetAssembly() {
       return _assembly;
