@@ -421,20 +421,22 @@ partial class TelsalinWorkspace {
 }
 
 public partial class ToTelsalin {
-   [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-   unsafe delegate Pocket *GetPocketFn(int words);
 
    /// <summary>
    /// A field's initial value (its InitialFieldValue, a pocket word for word) as the field's type,
-   /// through a copy of the pocket in the interpreter's memory.
+   /// read from a copy of the pocket on the process heap.
    /// </summary>
    public unsafe object InitialValue(FieldInfo f) {
       try {
 	 byte[] bytes = ((InitialFieldValue)f.GetCustomAttributes(typeof(InitialFieldValue), false)[0])._bytes;
-	 GetPocketFn get = (GetPocketFn)Marshal.GetDelegateForFunctionPointer((IntPtr)sdyalog->memory->GetPocket, typeof(GetPocketFn));
-	 Pocket *p = get(bytes.Length / 4);
+	 Pocket *p = (Pocket *)Module1.HeapAlloc(Module1.GetProcessHeap(), 8, (uint)bytes.Length);
 	 Marshal.Copy(bytes, 0, (IntPtr)p, bytes.Length);
-	 return Module1.PockToType(sdyalog, p, -1, f.FieldType);
+	 try {
+	    return Module1.PockToType(sdyalog, p, -1, f.FieldType);
+	 }
+	 finally {
+	    Module1.HeapFree(Module1.GetProcessHeap(), 0, p);
+	 }
       }
       catch(Exception e) {
 	 throw new TelsalinInitFieldException(f.Name, e);

@@ -19,12 +19,12 @@ public unsafe class EmitTests {
    void* ws;
    string name;
 
-   void* NewWorkspace(string n, int ptrs = 0) {
+   void* NewWorkspace(string n, bool session = false) {
       apl.Start();
       Directory.CreateDirectory(dir);
       name = n + Guid.NewGuid().ToString("N");
       return ws = apl.Entry<del_NewWorkspace>("NewWorkspace")(ref *apl.Block, Interpreter.Str(name), Interpreter.Str("src.dws"),
-         Interpreter.Str(Path.Combine(dir, name + ".dll")), 1, ptrs, 2);
+         Interpreter.Str(Path.Combine(dir, name + ".dll")), 1, session ? apl.Thunks : 0, 2);
    }
 
    void* Class(string n, string bas, string ints, int flags = 0) {
@@ -93,7 +93,7 @@ public unsafe class EmitTests {
 
    [Fact(Skip = "waits for issues 4 (conversion) and 8 (SyncCall)")]
    public void AnInstanceMadeInSessionRunsAddThroughTheInterpreter() {
-      NewWorkspace("RunWs", apl.Thunks);
+      NewWorkspace("RunWs", true);
       void* calc = Class("Calc", "System.Object", null);
       Emit(calc, Fn(null, "Add", 0, I2));
       Field(calc, "Start", "System.Int32", Interpreter.Make(42), 0);
