@@ -1348,7 +1348,7 @@ unsafe partial class Module1 {
 				name = f.Key as string;
 				fptr = f.Value as Delegate;
 				EventInfo ei = (((EventInfo)o.GetType()
-			.FindMembers(MemberTypes.Event, (BindingFlags)0, Type.FilterName, name
+			.FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, name
 			)[0])
 			 as EventInfo);
 				ei.RemoveEventHandler(o, fptr);

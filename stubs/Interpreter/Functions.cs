@@ -30,6 +30,17 @@ namespace Stubs {
             functions[name] = f;
       }
 
+      /// <summary>
+      /// A function as the interpreter passes it for a value: a pocket whose type cell is 3 and
+      /// whose word 3 is the address of its name, a character vector.
+      /// </summary>
+      public static Pocket* FunctionPocket(string name) {
+         Pocket* p = GetPocket(4);
+         p[2].word = 3;
+         p[3].word = (int)Make(name);
+         return p;
+      }
+
       int CallFunction(sbyte* name, Pocket* left, Pocket* right, LOCALP* result) {
          Function f;
          lock (functions)
