@@ -1,7 +1,10 @@
-// Builds a CodeDom tree and prints the APL source that the Telsalin code provider generates for it.
+// Builds a CodeDom tree, prints the APL source that the Telsalin code provider generates for it,
+// then compiles the tree through the provider and prints the class and public members of the
+// assembly it gets (constructor, methods, property), or the errors.
 using System;
 using System.CodeDom;
 using System.Collections;
+using System.Reflection;
 using System.CodeDom.Compiler;
 using Telsalin.Compiler;
 
@@ -58,5 +61,16 @@ class Program {
       unit.Namespaces.Add(ns);
       CodeDomProvider provider = new TelsalinCodeProvider();
       provider.GenerateCodeFromCompileUnit(unit, Console.Out, new CodeGeneratorOptions());
+
+      Stubs.Compiler.OnPath(new TelsalinCodeGenerator());
+      CompilerResults r = provider.CompileAssemblyFromDom(new CompilerParameters { GenerateInMemory = true }, unit);
+      foreach (CompilerError e in r.Errors)
+         Console.WriteLine(e);
+      if (!r.Errors.HasErrors)
+         foreach (Type t in r.CompiledAssembly.GetTypes()) {
+            Console.WriteLine(t);
+            foreach (MemberInfo mi in t.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
+               Console.WriteLine("   " + mi);
+         }
    }
 }

@@ -6,12 +6,15 @@
 // lines in the /e: file, and exit code 1.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using TelsalinNet;
 
 namespace Stubs {
-   unsafe class Compiler {
+   public unsafe class Compiler {
       /// <summary>
       /// The interpreter's error number for a statement it can't read.
       /// </summary>
@@ -62,6 +65,18 @@ namespace Stubs {
          return c.errors.Count == 0 ? 0 : 1;
       }
 
+      /// <summary>
+      /// Puts this program on the PATH under the name that the generator's CompilerName gives: a
+      /// copy beside it (and the assemblies it uses), whose folder goes first on the PATH.
+      /// </summary>
+      public static void OnPath(object generator) {
+         string self = typeof(Compiler).Assembly.Location, dir = Path.GetDirectoryName(self);
+         string name = Path.Combine(dir, (string)generator.GetType().GetProperty("CompilerName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generator));
+         File.Copy(self, name, true);
+         Process.Start("chmod", "+x \"" + name + "\"").WaitForExit();
+         Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+      }
+
       void Error(string file, int line, int column, int number, string text) {
          errors.Add(file + "(" + line + "," + column + ") : error " + number + ": " + text);
       }
@@ -108,7 +123,7 @@ namespace Stubs {
                else if (word == "EndNamespace")
                   namespaces.Pop();
             }
-            else if (word == "Namespace" || word == "Class" || word == "Property")
+            else if (Array.IndexOf(Statements, "End" + word) >= 0)
                blocks.Push(word);
             if (word == "Namespace")
                namespaces.Push(namespaces.Count == 0 ? rest : namespaces.Peek() + "." + rest);
@@ -130,36 +145,96 @@ namespace Stubs {
       }
 
       /// <summary>
-      /// Builds the assembly through the bridge's emit entries: a workspace, a namespace for each
-      /// class (inside its outer class's), its fields and functions, then the assembly file. A
-      /// failure is an error at the class being built.
+      /// Builds the assembly through the bridge's emit entries: a workspace, the assembly list
+      /// (mscorlib and the references), a namespace for each class (inside its outer class's), its
+      /// fields and functions, then the classes' types and the assembly file. A failure is an error
+      /// at the class being built.
       /// </summary>
       void Build(Interpreter apl, string output, string wsid, string resource, List<string> references, int debug) {
          Class at = null;
          try {
             void* ws = apl.Entry<del_NewWorkspace>("NewWorkspace")(ref *apl.Block, Interpreter.Str(Path.GetFileNameWithoutExtension(output)),
-               Interpreter.Str(wsid), Interpreter.Str(output), 0, 0, 0);
-            void* asms = Interpreter.Make(references.ToArray());
+               Interpreter.Str(wsid), Interpreter.Str(output), debug, 0, 0);
+            references.Insert(0, "mscorlib.dll");
+            void* asms = apl.Entry<del_LoadAssemblies>("LoadAssemblies")(ref *apl.Block, null, null, Interpreter.Str(string.Join(";", references)));
             Dictionary<Class, IntPtr> made = new Dictionary<Class, IntPtr>();
             foreach (Class c in classes) {
                at = c;
                void* ns = apl.Entry<del_NewNamespace>("NewNamespace")(ref *apl.Block, ws, c.Parent == null ? null : (void*)made[c.Parent],
-                  Interpreter.Local(Interpreter.Make(c.Name)), classes.IndexOf(c) + 1, Interpreter.Str(c.Name), Interpreter.Str(c.Base),
+                  Interpreter.Local(Interpreter.Items(null, 0)), classes.IndexOf(c) + 1, Interpreter.Str(c.Name), Interpreter.Str(c.Base),
                   Interpreter.Str(c.Interfaces), Interpreter.Str(c.File), asms, debug);
                made[c] = (IntPtr)ns;
-               foreach (string f in c.Fields)
-                  apl.Entry<del_EmitField>("EmitField")(ref *apl.Block, ws, ns, Interpreter.Local(Interpreter.Make(f)), 0);
+               foreach (string f in c.Fields) {
+                  string[] parts = f.Substring(6).Split(AV.U(AV.I.LeftArrow)), words = parts[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                  apl.Entry<del_EmitField>("EmitField")(ref *apl.Block, ws, ns, Interpreter.Local(Interpreter.Items(null, words[words.Length - 1],
+                     words[words.Length - 2], parts.Length < 2 ? null : (object)(IntPtr)Value(parts[1].Trim()))), Flags(parts[0]));
+               }
                foreach (string[] f in c.Functions)
-                  apl.Entry<del_EmitFunction>("EmitFunction")(ref *apl.Block, ws, ns, Interpreter.Local(Interpreter.Make(f)));
-               apl.Entry<del_FinalizeNamespace>("FinalizeNamespace")(ref *apl.Block, ns);
+                  apl.Entry<del_EmitFunction>("EmitFunction")(ref *apl.Block, ws, ns, Interpreter.Local(Function(f)));
+            }
+            foreach (Class c in classes) {
+               at = c;
+               apl.Entry<del_FinalizeNamespace>("FinalizeNamespace")(ref *apl.Block, (void*)made[c]);
             }
             at = null;
-            apl.Entry<del_FinalizeWorkspace>("FinalizeWorkspace")(ref *apl.Block, ws, Interpreter.Str(output),
+            apl.Entry<del_FinalizeWorkspace>("FinalizeWorkspace")(ref *apl.Block, ws, Interpreter.Str(Path.GetFileNameWithoutExtension(output)),
                resource == null ? null : Interpreter.Str(resource), Interpreter.Str(wsid));
          }
          catch (Exception e) {
             Error(at == null ? wsid : at.File, at == null ? 1 : at.Line, 1, Interpreter.DomainError, e.Message);
          }
+      }
+
+      /// <summary>
+      /// The flags (those of 001_Telsalin/src/Emit.cs) of the words of an :Access or :Field statement.
+      /// </summary>
+      static uint Flags(string words) {
+         uint f = 0;
+         foreach (string w in words.ToLower().Split(' '))
+            f |= w == "private" ? TelsalinNamespace.PRIVATE : w == "protected" ? TelsalinNamespace.FAMILY : w == "shared" ? TelsalinNamespace.SHARED
+               : w == "virtual" || w == "override" ? TelsalinNamespace.VIRTUAL : 0;
+         return f;
+      }
+
+      /// <summary>
+      /// A field's initial value: the stand-in reads numbers only (others throw).
+      /// </summary>
+      static Pocket* Value(string v) {
+         return int.TryParse(v, out int n) ? Interpreter.Make(n) : Interpreter.Make(double.Parse(v, CultureInfo.InvariantCulture));
+      }
+
+      /// <summary>
+      /// A function's pocket: the name in its header line, the flags of its :Access and :Implements
+      /// statements (a property's accessor takes the property's name) and a signature for each
+      /// :Signature statement ([result type←]name [type name{,type name}]).
+      /// </summary>
+      static Pocket* Function(string[] lines) {
+         char arrow = AV.U(AV.I.LeftArrow);
+         string h = lines[0].Split(';')[0];
+         string name = h.Substring(h.LastIndexOf(arrow) + 1).Trim(lines[0][0], ' ').Split(' ')[0];
+         uint flags = 0;
+         List<object> sigs = new List<object>();
+         foreach (string l in lines) {
+            Match m = Regex.Match(l, @"^:(\w+)\s*(.*)$");
+            string word = m.Groups[1].Value, rest = m.Groups[2].Value.Trim();
+            string[] w = rest.Split(' ');
+            if (word == "Access")
+               flags |= Flags(rest);
+            else if (word == "Implements") {
+               flags |= w[0] == "Constructor" ? TelsalinNamespace.CTOR : w[0] == "PropertyGet" ? TelsalinNamespace.PROPGET
+                  : w[0] == "PropertySet" ? TelsalinNamespace.PROPSET : 0;
+               name = w[0].StartsWith("Property") ? w[1] : name;
+            }
+            else if (word == "Signature") {
+               string[] parts = rest.Split(arrow), call = parts[parts.Length - 1].Split(new[] { ' ' }, 2);
+               List<string> sig = new List<string> { parts.Length > 1 ? parts[0] : "" };
+               if (call.Length > 1)
+                  foreach (string a in call[1].Split(','))
+                     sig.AddRange(a.Trim().Split(' '));
+               sigs.Add((IntPtr)Interpreter.Items(sig.ToArray()));
+            }
+         }
+         return Interpreter.Items(null, name, (int)flags, (IntPtr)Interpreter.Items(sigs.ToArray()));
       }
    }
 }

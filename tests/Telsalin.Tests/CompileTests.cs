@@ -1,7 +1,6 @@
 using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Stubs;
@@ -11,14 +10,8 @@ using Xunit;
 
 public class CompileTests {
    static CompileTests() {
-      // The compiler stand-in goes on the PATH under the name the generator runs, beside the
-      // assemblies it uses.
-      string dir = Path.GetDirectoryName(typeof(CompileTests).Assembly.Location);
-      string name = (string)typeof(TelsalinCodeGenerator).GetProperty("CompilerName", BindingFlags.NonPublic | BindingFlags.Instance)
-         .GetValue(new TelsalinCodeGenerator());
-      File.Copy(Path.Combine(dir, "Compiler.exe"), Path.Combine(dir, name), true);
-      Process.Start("chmod", "+x \"" + Path.Combine(dir, name) + "\"").WaitForExit();
-      Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+      // The compiler stand-in goes on the PATH under the name the generator runs.
+      Compiler.OnPath(new TelsalinCodeGenerator());
       // The generator writes the characters of the table the interpreter gives the bridge.
       new Interpreter().Start();
    }
@@ -27,7 +20,7 @@ public class CompileTests {
       return new TelsalinCodeProvider().CompileAssemblyFromSource(p, source);
    }
 
-   [Fact(Skip = "the emit entries (issue 9) throw")]
+   [Fact]
    public void GeneratedClassCompilesToAnAssemblyWithItsMethods() {
       CodeCompileUnit unit = new CodeCompileUnit();
       CodeNamespace ns = new CodeNamespace("Demo");
