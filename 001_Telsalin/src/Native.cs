@@ -95,6 +95,10 @@ public unsafe struct ThreadMap {
 internal unsafe delegate Pocket* GetPocketFn(int words);
 internal unsafe delegate int CallFunctionFn(sbyte* name, Pocket* left, Pocket* right, LOCALP* result);
 internal unsafe delegate void OutputFn(ushort* text, int length);
+internal unsafe delegate int CallMemberFn(int thunks, int target, int idx_class, sbyte* name, sbyte* prop, Pocket* args, LOCALP* result);
+internal unsafe delegate int AccessFieldFn(int thunks, int idx, int idx_class, sbyte* name, Pocket* value, LOCALP* result);
+internal unsafe delegate void UnloadDomainFn(int thunks, sbyte* domain, sbyte* assembly);
+internal unsafe delegate int ThreadLoopFn(ThreadMap* map, void* a, void* b);
 
 /// <summary>
 /// The services the interpreter offers the bridge. Each member is a native-callable function
@@ -107,12 +111,25 @@ public unsafe struct ITelsalin {
    public void* CallFunction;
    /// <summary>void Output(ushort* text, int length): writes text to the session.</summary>
    public void* Output;
+   /// <summary>void UnloadDomain(int thunks, sbyte* domain, sbyte* assembly): the AppDomain of that
+   /// name, whose entry table is thunks and which holds the exported assembly, goes.</summary>
+   public void* UnloadDomain;
 }
 
 public unsafe struct ITelsalinObjects {
    /// <summary>void AddType(ushort* name, int nameLength, ushort* assembly, int assemblyLength):
    /// tells the interpreter of a .NET type by its full name and its assembly's name.</summary>
    public void* AddType;
+   /// <summary>int CallMember(int thunks, int target, int idx_class, sbyte* name, sbyte* prop,
+   /// Pocket* args, LOCALP* result): runs the named function of the instance target (or of the
+   /// class idx_class when target is the class), for the property prop (null for a method), with
+   /// args as its right argument (null for none); 0 or the interpreter's error number.</summary>
+   public void* CallMember;
+   /// <summary>int AccessField(int thunks, int idx, int idx_class, sbyte* name, Pocket* value,
+   /// LOCALP* result): sets the named field of the instance idx (or of the class when idx is 0)
+   /// to value, or reads it into result when value is null; 0 or the interpreter's error
+   /// number.</summary>
+   public void* AccessField;
 }
 
 /// <summary>
@@ -127,9 +144,20 @@ public unsafe struct ITelsalinTranslate {
 }
 
 public unsafe struct ITelsalinSync {
+   /// <summary>int ThreadLoop(ThreadMap* map, void* a, void* b): the interpreter's thread loop,
+   /// run by the .NET thread of the map until it is aborted: it waits on map->hSem for the
+   /// interpreter's work and runs it.</summary>
+   public void* ThreadLoop;
 }
 
-public struct _RTL_CRITICAL_SECTION {
+/// <summary>
+/// The interpreter's critical section (sTelsalinInterfaces.semap): calls into the interpreter
+/// from its own thread (OwningThread) run at once; calls from any other thread wait their turn on
+/// LockSemaphore (a semaphore of count 1, held while the interpreter is busy) and release it after.
+/// </summary>
+public unsafe struct _RTL_CRITICAL_SECTION {
+   public uint OwningThread;
+   public void* LockSemaphore;
 }
 
 public struct HINSTANCE__ {

@@ -8,8 +8,16 @@ public unsafe class ThreadSync {
    internal Thread _thread;
    internal ToTelsalinDelegates _delegates;
 
+   /// <summary>
+   /// Starts the map's .NET thread, which runs StartSync; a background thread, so it does not
+   /// keep the process alive.
+   /// </summary>
    internal unsafe ThreadSync(sTelsalinInterfaces *sdyalog, ThreadMap *map) {
-      throw new NotImplementedException();
+      _sdyalog = sdyalog;
+      _map = map;
+      _thread = new Thread(new ThreadStart(StartSync));
+      _thread.IsBackground = true;
+      _thread.Start();
    }
    
    /// <summary>

@@ -60,6 +60,7 @@ namespace Stubs {
          Block->telsalin->CallFunction = Service(new CallFunctionFn(CallFunction));
          Block->telsalin->Output = Service(new OutputFn(Output));
          Block->objects->AddType = Service(new MetadataReader.AddTypeFn(AddType));
+         Threads();
       }
 
       /// <summary>

@@ -953,16 +953,13 @@ public partial class ToTelsalin
 
     public unsafe void unload_domain(object sender, EventArgs e)
     {
-        // Both names are copied to unmanaged ANSI memory because the native call takes their
-        // addresses as ints; each is freed after the call returns.
+        // Both names are copied to unmanaged ANSI memory for the native call; each is freed after
+        // the call returns.
         IntPtr intPtr = Marshal.StringToHGlobalAnsi(_AssemblyName);
-        // The pointer is narrowed to int, so this only holds while addresses fit in 32 bits.
-        int asmp = (int)intPtr;
         IntPtr s = Marshal.StringToHGlobalAnsi(AppDomain.CurrentDomain.FriendlyName);
-        int domain = (int)s;
-        Module1.SyncUnloadDomain(sdyalog, delegates.GetThunks(), domain, asmp);
-        Marshal.FreeHGlobal(new IntPtr(asmp));
-        Marshal.FreeHGlobal(new IntPtr(domain));
+        Module1.SyncUnloadDomain(sdyalog, delegates.GetThunks(), (sbyte*)s, (sbyte*)intPtr);
+        Marshal.FreeHGlobal(intPtr);
+        Marshal.FreeHGlobal(s);
     }
 
     public unsafe void unload_process(object sender, EventArgs e)
