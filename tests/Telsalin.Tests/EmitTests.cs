@@ -91,7 +91,7 @@ public unsafe class EmitTests {
       Assert.Equal("calc.apl", t.GetCustomAttribute<TelsalinSourceFileAttribute>().file);
    }
 
-   [Fact(Skip = "waits for issues 4 (conversion) and 8 (SyncCall)")]
+   [Fact]
    public void AnInstanceMadeInSessionRunsAddThroughTheInterpreter() {
       NewWorkspace("RunWs", true);
       void* calc = Class("Calc", "System.Object", null);
