@@ -1328,7 +1328,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int FindMatch(sTelsalinInterfaces* sdyalog, MethodBase[] info, LOCALP* Args, int verbose) {
-		return(FindMatch(sdyalog, info, Args, verbose, 0));
+		return(FindMatch(sdyalog, info, Args, verbose, null));
 	}
 
 	public static void FillByRefs(Telsalin.ByRef[] byrefs, object[] Args) {

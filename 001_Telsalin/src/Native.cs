@@ -66,6 +66,12 @@ public unsafe struct tagNET_FROM_APL1 {
    [FieldOffset(16)] public int instance;
    [FieldOffset(20)] public int byref_object_id;
    [FieldOffset(24)] public int is_base;
+   /// <summary>What FindMethodMatch and FindPropMatch read: the handle of the member list
+   /// (IsMember's, or GetConstructors'), the arguments' pocket (0 for none) and, for a
+   /// property, nonzero to set it (the arguments then end with the value).</summary>
+   [FieldOffset(44)] public int members;
+   [FieldOffset(48)] public int args;
+   [FieldOffset(52)] public int set;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 64)]

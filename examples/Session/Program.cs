@@ -31,6 +31,19 @@ unsafe static class Program {
       void* e = apl.Entry<del_CreateException>("CreateException")(ref *apl.Block, Interpreter.Local(Interpreter.Make("\u2375\u2190\u2373 10")));
       Console.WriteLine("CreateException from a character pocket: " + ((Exception)Module1.GetSavedObject(e)).Message);
 
+      void* sb = apl.Entry<del_Load>("Load")(ref *apl.Block, ass, Interpreter.Str("System.Text.StringBuilder"), null, Interpreter.Local(Interpreter.Make("Hello")));
+      int syn;
+      void* append = null, length = null;
+      apl.Entry<del_IsMember>("IsMember")(ref *apl.Block, sb, null, Interpreter.Str("Append"), &syn, &append, 0);
+      apl.Entry<del_CallMethod>("CallMethod")(ref *apl.Block, sb, append, Interpreter.Local(Interpreter.Make(", world ")), 0);
+      apl.Entry<del_CallMethod>("CallMethod")(ref *apl.Block, sb, append, Interpreter.Local(Interpreter.Make(42)), 0);
+      apl.Entry<del_IsMember>("IsMember")(ref *apl.Block, sb, null, Interpreter.Str("Length"), &syn, &length, 0);
+      LOCALP* lp = Interpreter.Local(null);
+      apl.Entry<del_GetProperty>("GetProperty")(ref *apl.Block, sb, length, lp);
+      Console.WriteLine("Load StringBuilder 'Hello', Append, Length: " + Show(sb) + ", " + Interpreter.Read(lp->lp));
+      apl.Entry<del_SetProperty>("SetProperty")(ref *apl.Block, sb, length, Interpreter.Local(Interpreter.Make(12)), 0);
+      Console.WriteLine("SetProperty Length 12: " + Show(sb));
+
       del_Destroy destroy = apl.Entry<del_Destroy>("Destroy");
       Console.WriteLine("Destroy: " + destroy(t, 0) + " " + destroy(h, 0) + " " + destroy(e, 0));
       Console.WriteLine("InUse of the duplicate: " + apl.Entry<del_InUse>("InUse")(dup));

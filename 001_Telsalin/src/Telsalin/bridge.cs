@@ -690,6 +690,16 @@ namespace Telsalin
         private uint _flags;
         private Type _type;
 
+        /// <summary>
+        /// A by-reference argument holding value, whose type the results written to it take.
+        /// </summary>
+        public ByRef(object value)
+        {
+            _original = value;
+            _value = value;
+            _type = value.GetType();
+        }
+
         public object Value
         {
             get
