@@ -136,9 +136,10 @@ unsafe partial class Module1 {
 	/// <summary>
 	/// The index of the overload whose parameters the arguments fit with the best ScoreArguments,
 	/// -1 when none fits (with verbose, that throws). No pocket is no argument; the items of a
-	/// vector are the arguments, and a simple vector may also go whole to a single parameter;
-	/// anything else is one argument. With byrefs, *byrefs gets the handle of the ByRef objects
-	/// passed (ByRef[], one per parameter of the overload), 0 when there are none.
+	/// vector are the arguments, and a simple vector may also go whole to a single parameter
+	/// that takes text or an array; anything else is one argument. With byrefs, *byrefs gets the
+	/// handle of the ByRef objects passed (ByRef[], one per parameter of the overload), 0 when
+	/// there are none.
 	/// </summary>
 	public static unsafe int FindMatch(sTelsalinInterfaces* sdyalog, MethodBase[] info, LOCALP* Args, int verbose, int* byrefs) {
 		int i, k, score, best = -1, high = -1;
@@ -150,7 +151,8 @@ unsafe partial class Module1 {
 		uint count = (p == null)?0:vector?Bound(p):1;
 		for (i = 0; i < info.Length; i++) {
 			ParameterInfo[] ps = info[i].GetParameters();
-			if (ps.Length != count && !(ps.Length == 1 && vector && !nested))
+			Type whole = (ps.Length == 1 && vector && !nested)?ps[0].ParameterType:null;
+			if (ps.Length != count && !(whole != null && (whole.IsArray || whole.Equals(typeof(string)))))
 				continue;
 			// A score of 0 means an argument does not convert; only no parameters fit with it.
 			score = (ps.Length != 0)?ScoreArguments(sdyalog, p, ps):0;

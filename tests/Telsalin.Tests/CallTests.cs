@@ -19,12 +19,10 @@ public class Call5 : Base5 {
 
 // Jobs 3 and 4: objects made and their members called, through the entry table.
 public unsafe class CallTests {
-   static readonly Interpreter apl = Started();
+   static readonly Interpreter apl = new Interpreter();
 
-   static Interpreter Started() {
-      Interpreter i = new Interpreter();
-      i.Start();
-      return i;
+   static CallTests() {
+      apl.Start();
    }
 
    static T E<T>(string name) where T : class { return apl.Entry<T>(name); }
@@ -145,5 +143,6 @@ public unsafe class CallTests {
       Assert.IsType<TargetException>(Saved(E<del_CallMethod>("CallMethod")(ref *apl.Block, null, Member(o, null, "Plus"), L(1), 0)));
       Assert.Equal("ab, cd", Call(null, typeof(string), "Join", new object[] { ", ", new[] { "ab", "cd" } }));
       Assert.IsType<MissingMethodException>(Call(null, typeof(Math), "Max", new[] { 1, 2, 3 }));
+      Assert.IsType<MissingMethodException>(Call(null, typeof(Math), "Abs", new[] { -1, 2 }));
    }
 }
