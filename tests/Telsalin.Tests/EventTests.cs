@@ -100,10 +100,11 @@ public unsafe class EventTests {
       Assert.Equal("TelsalinNet.TelsalinException: DOMAIN ERROR\nF[2]\n", apl.Session.ToString());
    }
 
-   [Fact(Skip = "waits for issue 5: ReturnException hands the error to the interpreter")]
+   [Fact]
    public void AnExceptionInARaisedEventReachesTheInterpreter() {
       var o = new Pinger();
       o.Ping += (n, s) => { throw new InvalidOperationException("no " + s); };
-      Assert.NotEqual(0, apl.Entry<del_RaiseEvent>("RaiseEvent")(ref *apl.Block, Module1.SaveObject(o), Interpreter.Str("Ping"), Interpreter.Local(Interpreter.Make(new object[] { 1, "way" }))));
+      int rc = apl.Entry<del_RaiseEvent>("RaiseEvent")(ref *apl.Block, Module1.SaveObject(o), Interpreter.Str("Ping"), Interpreter.Local(Interpreter.Make(new object[] { 1, "way" })));
+      Assert.Equal("no way", ((Exception)Module1.GetSavedObject((void*)rc)).Message);
    }
 }
