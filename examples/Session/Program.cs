@@ -1,7 +1,6 @@
 // The host's part: starts the interpreter stand-in, starts the bridge through InitBridge and its
 // entry table, and runs a short session, printing what comes back.
 using System;
-using System.Reflection;
 using Stubs;
 
 unsafe static class Program {
@@ -13,7 +12,8 @@ unsafe static class Program {
 
    static int Main() {
       Console.WriteLine("InitBridge: entry table at 0x" + apl.Start().ToString("x"));
-      void* ass = Module1.SaveObject(new Assembly[] { typeof(string).Assembly });
+      void* ass = apl.Entry<del_LoadAssemblies>("LoadAssemblies")(ref *apl.Block, null, null, Interpreter.Str("mscorlib.dll"));
+      Console.WriteLine("LoadAssemblies mscorlib.dll: " + string.Join(", ", (object[])Module1.GetSavedObject(ass)));
 
       void* t = apl.Entry<del_GetTypeOf>("GetTypeOf")(ref *apl.Block, null, Interpreter.Str("System.Text.StringBuilder"));
       Console.WriteLine("GetTypeOf System.Text.StringBuilder: " + Show(t));
