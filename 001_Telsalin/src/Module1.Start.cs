@@ -21,12 +21,20 @@ unsafe partial class Module1 {
 	}
 
 	/// <summary>
+	/// The interface block and entry table of the interpreter that last started the bridge in this
+	/// domain: the runtime that an exported class loads hands them to the class this way.
+	/// </summary>
+	internal static int started_sdyalog, started_thunks;
+
+	/// <summary>
 	/// The entry table for the interpreter. With a domain name the table is made in an AppDomain
 	/// of that name, whose handle goes back in idomain for BinAppDomain.
 	/// </summary>
 	public static unsafe int _InitBridge(int sdyalog, sbyte* name, void** idomain) {
-		if (name == null)
-			return(GetDelegateThunks((sTelsalinInterfaces*)sdyalog));
+		if (name == null) {
+			started_sdyalog = sdyalog;
+			return(started_thunks = GetDelegateThunks((sTelsalinInterfaces*)sdyalog));
+		}
 		AppDomain ad = AppDomain.CreateDomain(new string(name), null, AppDomain.CurrentDomain.SetupInformation);
 		Type t = typeof(ToTelsalinDelegates);
 		ToTelsalinDelegates d = (ToTelsalinDelegates)ad.CreateInstanceAndUnwrap(t.Assembly.FullName, t.FullName);

@@ -99,6 +99,8 @@ internal unsafe delegate int CallMemberFn(int thunks, int target, int idx_class,
 internal unsafe delegate int AccessFieldFn(int thunks, int idx, int idx_class, sbyte* name, Pocket* value, LOCALP* result);
 internal unsafe delegate void UnloadDomainFn(int thunks, sbyte* domain, sbyte* assembly);
 internal unsafe delegate int ThreadLoopFn(ThreadMap* map, void* a, void* b);
+internal unsafe delegate int LoadWorkspaceFn(byte* ws, int length, sbyte* wsid, int debug);
+internal unsafe delegate int ClassIndexFn(sbyte* name);
 
 /// <summary>
 /// The services the interpreter offers the bridge. Each member is a native-callable function
@@ -114,6 +116,10 @@ public unsafe struct ITelsalin {
    /// <summary>void UnloadDomain(int thunks, sbyte* domain, sbyte* assembly): the AppDomain of that
    /// name, whose entry table is thunks and which holds the exported assembly, goes.</summary>
    public void* UnloadDomain;
+   /// <summary>int LoadWorkspace(byte* ws, int length, sbyte* wsid, int debug): the runtime takes
+   /// the workspace of an exported assembly (its bytes), its source's name and its debug flags; 0
+   /// or the interpreter's error number.</summary>
+   public void* LoadWorkspace;
 }
 
 public unsafe struct ITelsalinObjects {
@@ -130,6 +136,9 @@ public unsafe struct ITelsalinObjects {
    /// to value, or reads it into result when value is null; 0 or the interpreter's error
    /// number.</summary>
    public void* AccessField;
+   /// <summary>int ClassIndex(sbyte* name): the index of the workspace's class of that name, 0
+   /// when it has none.</summary>
+   public void* ClassIndex;
 }
 
 /// <summary>

@@ -7,6 +7,7 @@
 #include <dlfcn.h>
 #include <errno.h>
 #include <fcntl.h>
+#include <limits.h>
 #include <pthread.h>
 #include <semaphore.h>
 #include <stdio.h>
@@ -160,6 +161,26 @@ int CopyFileA(const char *src, const char *dst, int fail_if_exists) {
 }
 
 int DeleteFileA(const char *name) { return unlink(name) == 0; }
+
+/* msvcrt's _searchenv (the C library has none; Telsalin.dll.config maps this one function here):
+   the file in the current directory, else in each folder of the environment variable var; its
+   full path in out (of _MAX_PATH bytes), or "" when it is nowhere. */
+void _searchenv(const char *file, const char *var, char *out) {
+    char full[PATH_MAX];
+    const char *p = getenv(var);
+    if (realpath(file, full) != NULL) {
+        snprintf(out, 260, "%.259s", full);
+        return;
+    }
+    while (p != NULL && *p) {
+        size_t n = strcspn(p, ":");
+        snprintf(out, 260, "%.*s/%s", (int)n, p, file);
+        if (n > 0 && access(out, F_OK) == 0)
+            return;
+        p += n + (p[n] != 0);
+    }
+    out[0] = 0;
+}
 
 /* Not imported by the bridge: the interpreter stand-in makes the semaphores of its ThreadMaps. */
 void *CreateSemaphoreA(void *sa, int initial, int max, const char *name) {
