@@ -40,9 +40,9 @@ unsafe partial class Module1 {
 	}
 
 	/// <summary>
-	/// Registers (add != 0) or removes (add == 0) the APL code provider of TelsalinCompiler in the
-	/// configuration's system.codedom/compilers, keyed by its language; the file is written only
-	/// when it changes, so a second run changes nothing.
+	/// Registers (when add is set) the APL code provider of TelsalinCompiler in the configuration's
+	/// system.codedom/compilers, keyed by its language; the file is written only when it changes,
+	/// so a second run changes nothing.
 	/// </summary>
 	public static void AddSupportToConfigFile(string file, int add) {
 		XmlDocument doc = new XmlDocument();
@@ -54,16 +54,13 @@ unsafe partial class Module1 {
 			if (language != null && language.Value == "APL")
 				entry = n;
 		}
-		if ((entry != null) == (add != 0))
+		if (entry != null || add == 0)
 			return;
-		if (add != 0) {
-			XmlElement e = doc.CreateElement("compiler");
-			e.SetAttribute("language", "APL");
-			e.SetAttribute("extension", ".apl");
-			e.SetAttribute("type", "Telsalin.Compiler.TelsalinCodeProvider, TelsalinCompiler");
-			compilers.AppendChild(e);
-		} else
-			compilers.RemoveChild(entry);
+		XmlElement e = doc.CreateElement("compiler");
+		e.SetAttribute("language", "APL");
+		e.SetAttribute("extension", ".apl");
+		e.SetAttribute("type", "Telsalin.Compiler.TelsalinCodeProvider, TelsalinCompiler");
+		compilers.AppendChild(e);
 		doc.Save(file);
 	}
 

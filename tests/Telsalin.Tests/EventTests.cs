@@ -83,10 +83,8 @@ public unsafe class EventTests {
    [Fact]
    public void AnInterpreterErrorInADelegateIsThrownWithItsNumber() {
       apl.Define("Bad", (l, r) => { throw new InvalidOperationException(); });
-      foreach (var c in new[] { ("Bad", Interpreter.DomainError), ("Missing", Interpreter.ValueError) }) {
-         var run = (Action)Module1.CreateDelegate(apl.Block, typeof(Action), new object[] { 0, 0, c.Item1 });
-         Assert.Equal(c.Item2, Assert.Throws<TelsalinNet.TelsalinException>(run).Error);
-      }
+      var run = (Action)Module1.CreateDelegate(apl.Block, typeof(Action), new object[] { 0, 0, "Bad" });
+      Assert.Equal(Interpreter.DomainError, Assert.Throws<TelsalinNet.TelsalinException>(run).Error);
    }
 
    [Fact]

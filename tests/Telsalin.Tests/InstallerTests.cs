@@ -58,13 +58,11 @@ public unsafe class InstallerTests : IDisposable {
    }
 
    [Fact]
-   public void TheEntryJoinsOtherCompilersAndIsRemovedByItsLanguage() {
+   public void TheEntryJoinsOtherCompilers() {
       string[] files = Install("<configuration><system.codedom><compilers><!-- c# --><compiler language=\"c#;cs\" extension=\".cs\" type=\"Microsoft.CSharp.CSharpCodeProvider, System\"/></compilers></system.codedom></configuration>", "Framework/v4.0.30319");
       Module1.AddSupportToConfigFile(files[0], 1);
       Assert.Equal(2, Doc(files[0]).SelectNodes("//compiler").Count);
-      Module1.AddSupportToConfigFile(files[0], 0);
-      Assert.Equal(0, Doc(files[0]).SelectNodes(Apl).Count);
-      Assert.Equal(1, Doc(files[0]).SelectNodes("//compiler").Count);
+      Assert.Equal(1, Doc(files[0]).SelectNodes(Apl).Count);
    }
 
    [Fact]

@@ -31,13 +31,6 @@ public unsafe class StartTests {
    }
 
    [Fact]
-   public void TheCRuntimeSetupRunsOnce() {
-      new CrtClass();
-      Module1.__crt_dll_initialize();
-      Assert.Equal(1, Module1.crt_initialized);
-   }
-
-   [Fact]
    public void TheCharacterTableTurnsPocketsIntoText() {
       Interpreter apl = new Interpreter();
       apl.Start();

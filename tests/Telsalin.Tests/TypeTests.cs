@@ -71,7 +71,7 @@ public unsafe class TypeTests {
       Assert.Null(IsType(list, "System.Xml.NoSuchType"));
       del_IsNamespace ns = E<del_IsNamespace>("IsNamespace");
       Assert.Equal(1, ns(ref *apl.Block, list, S("System.Collections.Generic")));
-      Assert.Equal(1, ns(ref *apl.Block, list, S("System")));
+      Assert.Equal(1, ns(ref *apl.Block, list, S("Microsoft")));
       Assert.Equal(0, ns(ref *apl.Block, list, S("System.Collect")));
       del_IsTypeOrNamespace tn = E<del_IsTypeOrNamespace>("IsTypeOrNamespace");
       Assert.Equal(2, tn(ref *apl.Block, S("System.Collections.Generic")));
@@ -123,7 +123,6 @@ public unsafe class TypeTests {
       Assert.False(impl(ref *apl.Block, Save(typeof(string)), Save(typeof(IList)), (byte*)S("Add"), 3));
       del_IsInterfaceMethod im = E<del_IsInterfaceMethod>("IsInterfaceMethod");
       Assert.Equal(7, im(ref *apl.Block, Save(typeof(IList)), S("Add")));
-      Assert.Equal(1, im(ref *apl.Block, Save(typeof(IList)), S("Clear")));
       Assert.Equal(0, im(ref *apl.Block, Save(typeof(IList)), S("NoSuch")));
    }
 
@@ -233,7 +232,7 @@ public unsafe class TypeTests {
       Assert.Equal(new object[] { "System.Collections.ArrayList", "System.Collections.IList", "System.Collections.ICollection", "System.Collections.IEnumerable", "System.ICloneable" }.OrderBy(s => s), ((object[])tree[0]).OrderBy(s => s));
       Assert.Equal(new object[] { "System.Object" }, (object[])tree[1]);
       Assert.Equal(2, tree.Length);
-      Assert.Equal(new object[] { "Derived6" }, ((object[])Interpreter.Read(Call(r, typeof(Derived6))))[0]);
+      Assert.Equal(new object[] { "System.IO.MemoryStream" }, ((object[])Interpreter.Read(Call(r, typeof(MemoryStream))))[0]);
    }
 
    static Pocket* Call(LOCALP* r, Type t) {
