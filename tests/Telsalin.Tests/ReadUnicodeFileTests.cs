@@ -23,6 +23,15 @@ public class ReadUnicodeFileTests {
       Assert.Null(Module1.__ReadUnicodeFile(Write(new byte[] { 0xef }), -1));
       Assert.Null(Module1.__ReadUnicodeFile(Path.Combine(Path.GetTempPath(), "no-such-file.txt"), -1));
    }
+
+   [Fact]
+   public void ImportsAnswerThroughTheMapping() {
+      Assert.NotEqual(0u, Module1.GetThreadId());
+      unsafe {
+         fixed (byte* s = Encoding.ASCII.GetBytes("four\0"))
+            Assert.Equal(4u, Module1.strlen((sbyte*)s));
+      }
+   }
 }
 
 static class Bytes {
