@@ -92,7 +92,7 @@ partial class TelsalinNamespace {
 	    : ((fd.atts & MethodAttributes.Static) != 0) ? TypeBuilder_DefineStaticMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes)
 	    : ((fd.atts & MethodAttributes.MemberAccessMask) == MethodAttributes.Private) ? TypeBuilder_DefinePrivateMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes)
 	    : ((fd.atts & MethodAttributes.MemberAccessMask) == MethodAttributes.Family) ? TypeBuilder_DefineFamilyMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes)
-	    : ((fd.atts & MethodAttributes.Virtual) != 0) ? TypeBuilder_DefineVirtualMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes)
+	    : ((fd.atts & MethodAttributes.Virtual) != 0 || IsInterface() != 0) ? TypeBuilder_DefineVirtualMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes)
 	    : TypeBuilder_DefineMethod(_TypeBuilder, name, fd.ReturnType, fd.ArgTypes);
 	 AddMethodAttributes(mb, Fn);
 	 for(int i = 0; i < fd.ArgNames.Length; i++)

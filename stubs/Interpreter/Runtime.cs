@@ -14,12 +14,6 @@ namespace Stubs {
       /// </summary>
       public static Interpreter Runtime;
 
-      /// <summary>
-      /// The workspace's source and debug flags, as the exported assembly gave them.
-      /// </summary>
-      public string Wsid;
-      public int Debug;
-
       readonly Dictionary<string, int> classes = new Dictionary<string, int>();
 
       /// <summary>
@@ -35,8 +29,6 @@ namespace Stubs {
       }
 
       int LoadWorkspace(byte* ws, int length, sbyte* wsid, int debug) {
-         Wsid = new string(wsid);
-         Debug = debug;
          string[] lines = Encoding.UTF8.GetString(ws, length).Split(new[] { '\n' }, StringSplitOptions.None);
          try {
             for (int i = 0; i < lines.Length; i++) {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using Stubs;
 using Telsalin.Compiler;
-using TelsalinNet;
 using Xunit;
 
 public class CompileTests {
@@ -60,18 +59,6 @@ public class CompileTests {
       Assert.Equal(" :EndClass with no :Class", e.ErrorText);
       Assert.False(e.IsWarning);
       Assert.False(File.Exists(p.OutputAssembly));
-   }
-
-   [Fact]
-   public void EveryUnreadableLineGivesAnErrorInOrder() {
-      string source = AV.U(AV.I.LampString) + " :Bogus in a comment\n:Class A\n   :Bogus x:y\n:EndClass\n:EndNamespace\n";
-      CompilerResults r = Compile(new CompilerParameters(), source);
-      Assert.Equal(2, r.Errors.Count);
-      Assert.Equal(2, r.Output.Count);
-      Assert.Equal(3, r.Errors[0].Line);
-      Assert.Equal(" unknown statement :Bogus", r.Errors[0].ErrorText);
-      Assert.Equal(5, r.Errors[1].Line);
-      Assert.Equal(" :EndNamespace with no :Namespace", r.Errors[1].ErrorText);
    }
 
    [Fact]

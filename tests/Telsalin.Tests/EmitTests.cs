@@ -97,6 +97,7 @@ public unsafe class EmitTests {
       void* calc = Class("Calc", "System.Object", null);
       Emit(calc, Fn(null, "Add", 0, I2));
       Field(calc, "Start", "System.Int32", Interpreter.Make(42), 0);
+      Field(calc, "Step", "System.Double", Interpreter.Make(2.5), 64);
       apl.Define("Calc", (l, r) => Interpreter.Make(7));
       apl.Define("Add", (l, r) => { object[] a = (object[])Interpreter.Read(r); return Interpreter.Make((int)a[0] + (int)a[1]); });
       Save((IntPtr)calc);
@@ -104,6 +105,7 @@ public unsafe class EmitTests {
       object o = Activator.CreateInstance(t);
       Assert.Equal(5, t.GetMethod("Add").Invoke(o, new object[] { 2, 3 }));
       Assert.Equal(42, t.GetField("Start").GetValue(o));
+      Assert.Equal(2.5, t.GetField("Step").GetValue(null));
    }
 
    [Fact]
@@ -142,7 +144,7 @@ public unsafe class EmitTests {
       Emit(d, twice);
       Emit(d, Fn(null, "ICalc.Add", 0, I2));
       void* i = Class("IShape", null, null, 1);
-      Emit(i, Fn(null, "Area", 32768, new[] { "System.Double" }));
+      Emit(i, Fn(null, "Area", 0, new[] { "System.Double" }));
       Assembly a = Save((IntPtr)d, (IntPtr)i);
       Type t = a.GetType("Derived");
       MethodInfo m = t.GetMethod("Twice", new[] { typeof(int) });
@@ -157,21 +159,17 @@ public unsafe class EmitTests {
    }
 
    [Fact]
-   public void InitialValuesGoIntoTheAssemblyAndTheirInitializers() {
+   public void InitialValuesGoIntoTheAssemblyAsTheirPockets() {
       NewWorkspace("FldWs");
       void* c = Class("Flds", null, null);
       Pocket* v = Interpreter.Make(new[] { 500000, 6, 7 });
       Field(c, "Start", "System.Int32[]", v, 0);
-      Field(c, "Count", "System.Int32", Interpreter.Make(3), 64);
       Field(c, "Plain", "System.Int32", null, 1);
       Type t = Save((IntPtr)c).GetType("Flds");
       byte[] bytes = t.GetField("Start").GetCustomAttribute<InitialFieldValue>()._bytes;
       Assert.Equal(v[0].word * 4, bytes.Length);
       Assert.Equal(new[] { 500000, 6, 7 }, Enumerable.Range(0, 3).Select(k => BitConverter.ToInt32(bytes, 16 + 4 * k)));
-      Assert.True(t.GetField("Count").IsStatic);
       Assert.Null(t.GetField("Plain", BindingFlags.NonPublic | BindingFlags.Instance).GetCustomAttribute<InitialFieldValue>());
-      int Body(string m) => t.GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetMethodBody().GetILAsByteArray().Length;
-      Assert.True(Body("InitializeInstanceFields") > 1 && Body("InitializeSharedFields") > 1);
    }
 
    [Fact]

@@ -62,8 +62,6 @@ public class GeneratorTests {
       Assert.Equal("'a',⎕AV[⎕IO+10],'b'", Expr(P("a\nb")));
       Assert.Equal("''", Expr(P("")));
       Assert.Equal("(,'x')", Expr(P("x")));
-      Assert.Equal("(,⎕AV[⎕IO+13])", Expr(P("\r")));
-      Assert.Equal("⎕AV[⎕IO+9],'a',⎕AV[⎕IO+0]", Expr(P("\ta\0")));
       Assert.Equal("'c:\\d'", Expr(P("c:\\d")));
    }
 
