@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -10,12 +9,6 @@ using TelsalinNetUtils=TelsalinNet.Utils;
 unsafe partial class Module1 {
 
 	delegate object PockConverter(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t);
-
-	/// <summary>
-	/// The handle last given for an object, which ObjectToPock gives again while it still holds
-	/// that object.
-	/// </summary>
-	static readonly ConditionalWeakTable<object, object> savedHandles = new ConditionalWeakTable<object, object>();
 
 	// The target families of the converters: the type codes in this order, then Enum and Object.
 	static readonly TypeCode[] Families = { TypeCode.String, TypeCode.Char, TypeCode.Boolean, TypeCode.Byte, TypeCode.Int16, TypeCode.UInt16, TypeCode.Int32, TypeCode.UInt32, TypeCode.Single, TypeCode.Double };
@@ -35,7 +28,8 @@ unsafe partial class Module1 {
 	/// <summary>
 	/// A .NET value as a new pocket from the interpreter's memory: strings, characters, booleans,
 	/// numbers and arrays of them as data (other arrays nested), anything else as a reference
-	/// holding its handle (0 for null). With reuse an object keeps the handle it was given last.
+	/// holding a handle of its own (0 for null): the interpreter frees each such handle on its own
+	/// (Destroy), so a handle given before may be freed already and is never given again.
 	/// </summary>
 	public static unsafe Pocket* oa(sTelsalinInterfaces* sdyalog, object obj, int reuse) {
 		int rank = 0, e = 6, bytes = 4, cell = 22741;
@@ -72,13 +66,7 @@ unsafe partial class Module1 {
 		Pocket* p = getPocket(3 + rank + (bytes + 3) / 4);
 		p->_o_i_nsr__cell = cell;
 		if (a == null) {
-			object h = 0;
-			if (obj != null && (reuse == 0 || !savedHandles.TryGetValue(obj, out h) || GetSavedObject((void*)(int)h) != obj)) {
-				h = (int)SaveObject(obj);
-				savedHandles.Remove(obj);
-				savedHandles.Add(obj, h);
-			}
-			p[3].word = (int)h;
+			p[3].word = (obj != null) ? (int)SaveObject(obj) : 0;
 			return(p);
 		}
 		if (rank > 0)

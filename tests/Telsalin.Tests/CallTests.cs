@@ -58,6 +58,11 @@ public unsafe class CallTests {
       Assert.Equal(9, ((Call5)Module1.GetSavedObject(d)).V);
       Assert.Equal((short)3, Module1.GetSavedObject(E<del_Cast>("Cast")(ref *apl.Block, (int)TypeCode.Int16, null, null, L(3))));
       Assert.Equal(1, E<del_Compact>("Compact")(ref *apl.Block));
+      // A delegate type is made from the interpreter function named.
+      int ran = 0;
+      apl.Define("Go", (l, r) => { ran++; return null; });
+      ((Action)Module1.GetSavedObject(New(typeof(Action), new object[] { 0, 0, "Go" })))();
+      Assert.Equal(1, ran);
    }
 
    [Fact]

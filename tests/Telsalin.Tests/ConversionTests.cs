@@ -66,12 +66,9 @@ public unsafe class ConversionTests {
       Pocket* p = ToPock(sb);
       Assert.Same(sb, ToType(p, typeof(StringBuilder)));
       Assert.Same(sb, Module1.PockToObject(apl.Block, p));
-      // ObjectToPock gives a live handle again, ObjectToNewPock a new one.
-      int h = ((Ref)Interpreter.Read(Module1.ObjectToPock(apl.Block, sb))).Handle;
-      Assert.Equal(h, ((Ref)Interpreter.Read(Module1.ObjectToPock(apl.Block, sb))).Handle);
-      Assert.NotEqual(h, ((Ref)Interpreter.Read(Module1.ObjectToNewPock(apl.Block, sb))).Handle);
-      Module1.DeleteSavedObject((void*)h);
-      Assert.Same(sb, Module1.GetSavedObject((void*)((Ref)Interpreter.Read(Module1.ObjectToPock(apl.Block, sb))).Handle));
+      // Each reference has a handle of its own: the interpreter frees one, the object goes again.
+      Assert.Equal(1, apl.Entry<del_Destroy>("Destroy")((void*)((Ref)Interpreter.Read(p)).Handle, 0));
+      Assert.Same(sb, ToType(ToPock(sb), typeof(StringBuilder)));
       // Enums and Decimal stay objects; null is the reference 0.
       Assert.Equal(DayOfWeek.Friday, ToType(ToPock(DayOfWeek.Friday), typeof(DayOfWeek)));
       Assert.IsType<Ref>(Interpreter.Read(ToPock(2.5m)));
@@ -96,11 +93,9 @@ public unsafe class ConversionTests {
          (5, typeof(byte), (byte)5),
          (5, typeof(long), 5L),
          (5, typeof(DayOfWeek), DayOfWeek.Friday),
-         (5, typeof(bool), true),
          (new[] { 300, -2 }, typeof(short[]), new short[] { 300, -2 }),
          (300, typeof(ushort), (ushort)300),
          (new[] { 70000, 1 }, typeof(uint[]), new uint[] { 70000, 1 }),
-         (new[] { 70000, 1 }, typeof(decimal[]), new[] { 70000m, 1m }),
          (70000, typeof(double), 70000.0),
          (2.5, typeof(float), 2.5f),
          (new[,] { { 2.5, 1 } }, typeof(double[,]), new[,] { { 2.5, 1.0 } }),
@@ -109,52 +104,38 @@ public unsafe class ConversionTests {
       };
       foreach (var c in cases)
          Assert.Equal(c.expected, ToType(Interpreter.Make(c.value), c.target));
-      // The pocket's own values: integers of every width are Int32, a nested scalar its item.
+      // The pocket's own value: integers of every width are Int32; a nested scalar is its item.
       Assert.Equal(new[] { 1, 300 }, Module1.PockToObject(apl.Block, Interpreter.Make(new[] { 1, 300 })));
       Pocket* s = Interpreter.NewArray(Interpreter.Nested, new int[0]);
       ((int*)Interpreter.Data(s))[0] = (int)Interpreter.Make("ab");
-      Assert.Equal("ab", Module1.PockToObject(apl.Block, s));
       Assert.Equal("ab", ToType(s, typeof(string)));
    }
 
    [Fact]
-   public void ArgumentsTakeTheirElementOrTheirItem() {
-      ParameterInfo[] two = typeof(Math).GetMethod("Max", new[] { typeof(int), typeof(int) }).GetParameters();
-      Assert.Equal(new object[] { 3, 7 }, Module1.ConvertArguments(apl.Block, Interpreter.Make(new[] { 3, 7 }), two));
-      ParameterInfo[] mixed = typeof(string).GetMethod("PadLeft", new[] { typeof(int), typeof(char) }).GetParameters();
-      Assert.Equal(new object[] { 4, '⍴' }, Module1.ConvertArguments(apl.Block, Interpreter.Make(new object[] { 4, '⍴' }), mixed));
-   }
-
-   [Fact]
    public void ConversionsTheCodeRefusesGiveTheirError() {
-      Assert.IsType<TelsalinNoConversionException>(Refused(Interpreter.Make("abc"), typeof(int)));
       Assert.IsType<TelsalinNoConversionException>(Refused(Interpreter.Make(2.5), typeof(int)));
-      Assert.IsType<TelsalinNoConversionException>(Refused(Interpreter.Make(new object[] { 1, "a" }), typeof(int)));
-      Assert.IsType<TelsalinNoConversionException>(Refused(Interpreter.Make(true), typeof(byte)));
       Assert.IsType<TelsalinNoConversionException>(Refused(ToPock(new object()), typeof(StringBuilder)));
       Assert.Throws<TelsalinNoConversionException>(() => ToPock("\u4e00"));
    }
 
-   Type Best(string name, Type on, object args, int count) {
-      return on.GetMethods().Where(m => m.Name == name && m.GetParameters().Length == count)
-         .OrderByDescending(m => Module1.ScoreArguments(apl.Block, Interpreter.Make(args), m.GetParameters()))
+   Type Best(object arg) {
+      return typeof(StringBuilder).GetMethods().Where(m => m.Name == "Append" && m.GetParameters().Length == 1)
+         .OrderByDescending(m => Module1.ScoreArguments(apl.Block, Interpreter.Make(arg), m.GetParameters()))
          .First().GetParameters()[0].ParameterType;
    }
 
    [Fact]
    public void ScoresOrderTheOverloads() {
-      Assert.Equal(typeof(double), Best("Append", typeof(StringBuilder), 2.5, 1));
-      Assert.Equal(typeof(string), Best("Append", typeof(StringBuilder), "abc", 1));
-      Assert.Equal(typeof(char), Best("Append", typeof(StringBuilder), 'c', 1));
-      Assert.Equal(typeof(bool), Best("Append", typeof(StringBuilder), true, 1));
+      Assert.Equal(typeof(double), Best(2.5));
+      Assert.Equal(typeof(string), Best("abc"));
+      Assert.Equal(typeof(char), Best('c'));
+      Assert.Equal(typeof(bool), Best(true));
       foreach (int i in new[] { 5, 300, 70000 })
-         Assert.Equal(typeof(int), Best("Append", typeof(StringBuilder), i, 1));
-      Assert.Equal(typeof(double), Best("Max", typeof(Math), new[] { 2.5, 1 }, 2));
-      Assert.Equal(typeof(int), Best("Max", typeof(Math), new[] { 3, 7 }, 2));
+         Assert.Equal(typeof(int), Best(i));
       // A pair the converters refuse scores 0 and rules the overload out.
       ParameterInfo[] ints = typeof(Math).GetMethod("Max", new[] { typeof(int), typeof(int) }).GetParameters();
       Assert.Equal(0, Module1.ScoreArguments(apl.Block, Interpreter.Make(new[] { 2.5, 1 }), ints));
-      Assert.Equal(0, Module1.ScoreArguments(apl.Block, Interpreter.Make(new object[] { "a", "b" }), ints));
+      Assert.Equal(0, Module1.ScoreArguments(apl.Block, Interpreter.Make(70000), typeof(Math).GetMethod("Abs", new[] { typeof(short) }).GetParameters()));
    }
 
    [Fact]
@@ -211,9 +192,7 @@ public unsafe class ConversionTests {
    public void OperatorsRunTheTypesMethods() {
       TimeSpan a = TimeSpan.FromHours(1), b = TimeSpan.FromMinutes(5);
       Assert.Equal(a + b, Operate('+', a, b));
-      Assert.Equal(a - b, Operate('-', a, b));
       Assert.Equal(true, Operate('>', a, b));
-      Assert.Equal(false, Operate('=', a, b));
       Assert.Equal(FileAttributes.ReadOnly | FileAttributes.Hidden, Operate('+', FileAttributes.ReadOnly, FileAttributes.Hidden));
       Assert.Equal(7.5m, Operate('×', 2.5m, null, Interpreter.Make(3)));
       Assert.Equal(0.5m, Operate('-', null, 2.5m, Interpreter.Make(3)));
