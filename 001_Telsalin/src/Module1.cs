@@ -576,7 +576,7 @@ unsafe partial class Module1 {
 		object o = GetSavedObject(type);
 		flags = 0;
 		MemberInfo[] mi = ((Type)o)
-	.FindMembers(MemberTypes.Method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, Type.FilterName, mname);
+	.FindMembers(MemberTypes.Method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, mname);
 		if (mi.Length > 0) {
 			// The member attribute bits are mapped to bridge flags: 64 (virtual) gives 32768, 16
 			// (static) adds 64, and any of 6 adds 1.

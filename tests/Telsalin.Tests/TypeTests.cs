@@ -168,6 +168,7 @@ public unsafe class TypeTests {
       Assert.Single(Desc(sb, "Append", 8192, 0).Split('\n'));
       Assert.Equal(overloads, Desc(sb, "Append", 8192, 1).Split('\n').Length);
       Assert.Equal(32769u, E<del_GetMemberFlags>("GetMemberFlags")(ref *apl.Block, Save(typeof(StringBuilder)), (byte*)S("ToString"), 8));
+      Assert.Equal(65u, E<del_GetMemberFlags>("GetMemberFlags")(ref *apl.Block, Save(typeof(Uri)), (byte*)S("EscapeDataString"), 16));
       del_NameIsEvent ev = E<del_NameIsEvent>("NameIsEvent");
       Assert.Equal(1, ev(ref *apl.Block, Save(new Component()), null, S("Disposed")));
       Assert.Equal(0, ev(ref *apl.Block, sb, null, S("Append")));
