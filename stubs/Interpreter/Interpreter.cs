@@ -16,7 +16,8 @@ namespace Stubs {
    }
 
    public unsafe partial class Interpreter {
-      // The interpreter's memory: one region below 4 GB, since pockets hold addresses in words.
+      // The interpreter's memory: a region below 4 GB, since pockets hold addresses in words; each
+      // domain's interpreter has its own, the next free one.
       const long Base = 0x10000000, Size = 256L << 20;
       static byte* top, end;
       static readonly object memoryLock = new object();
@@ -31,10 +32,11 @@ namespace Stubs {
          lock (memoryLock) {
             if (top == null) {
                // PROT_READ|PROT_WRITE; MAP_PRIVATE|MAP_ANONYMOUS|MAP_FIXED_NOREPLACE
-               IntPtr m = mmap((IntPtr)Base, (UIntPtr)(ulong)Size, 3, 0x2 | 0x20 | 0x100000, -1, IntPtr.Zero);
-               if (m != (IntPtr)Base)
+               for (long a = Base; top == null && a + Size <= 1L << 32; a += Size)
+                  if (mmap((IntPtr)a, (UIntPtr)(ulong)Size, 3, 0x2 | 0x20 | 0x100000, -1, IntPtr.Zero) == (IntPtr)a)
+                     top = (byte*)a;
+               if (top == null)
                   throw new OutOfMemoryException("the interpreter's memory cannot be mapped below 4 GB");
-               top = (byte*)m;
                end = top + Size;
             }
             byte* p = top;

@@ -1,8 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Microsoft.CSharp;
 using Stubs;
 using Xunit;
 
@@ -37,19 +39,51 @@ public class ExportedClassTests {
       Assert.Equal(0, r.Item1);
    }
 
-   [Fact]
-   public void IsolatedTheRuntimeIsLoadedFromAPrivateCopyAndOldCopiesAreDeleted() {
+   /// <summary>A new folder with the program, the runtime and Calc.dll exported isolated.</summary>
+   static string Isolated() {
       string dir = Path.Combine(Path.GetTempPath(), "isolated" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
       foreach (string f in new[] { "Exported.exe", "CalcWs.exe", "Interpreter.dll", "Telsalin.dll", "Telsalin.dll.config", "libtelsalin_win32.so", "telsalin110.dll" })
          File.Copy(Path.Combine(bin, f), Path.Combine(dir, f));
       Assert.Equal(0, Run(dir, "CalcWs.exe", ". 1").Item1);
+      return dir;
+   }
+
+   [Fact]
+   public void IsolatedTheRuntimeIsLoadedFromAPrivateCopyAndOldCopiesAreDeleted() {
+      string dir = Isolated();
       File.WriteAllText(Path.Combine(dir, "1_ad_1telsalin110.dll"), "old");
       Tuple<int, string, string> r = Run(dir, "Exported.exe", "", true);
       Assert.Equal(Output, r.Item2);
       Assert.Matches("calling init: " + Regex.Escape(dir) + "/[0-9]+_ad_[0-9]+telsalin110.dll", r.Item3);
       Assert.DoesNotContain("calling init: " + Path.Combine(dir, "telsalin110.dll"), r.Item3);
       Assert.Equal(new[] { "telsalin110.dll" }, Directory.GetFiles(dir, "*telsalin110*").Select(Path.GetFileName));
+      Directory.Delete(dir, true);
+   }
+
+   [Fact]
+   public void IsolatedEachAppDomainOfOneProgramHasAnInterpreterOfItsOwn() {
+      string dir = Isolated();
+      const string program = @"using System; using System.Reflection;
+         static class Domains {
+            static void Add() {
+               Type calc = Assembly.Load(""Calc"").GetType(""Calc"");
+               AppDomain.CurrentDomain.SetData(""sum"", calc.GetMethod(""Add"").Invoke(Activator.CreateInstance(calc), new object[] { 2, 3 }));
+            }
+            static void Main() {
+               foreach (string name in new[] { ""first"", ""second"" }) {
+                  AppDomain d = AppDomain.CreateDomain(name);
+                  d.DoCallBack(Add);
+                  Console.WriteLine(name + "" "" + d.GetData(""sum""));
+               }
+            }
+         }";
+      CompilerResults c = new CSharpCodeProvider().CompileAssemblyFromSource(
+         new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, "Domains.exe") }, program);
+      Assert.Empty(c.Errors);
+      Tuple<int, string, string> r = Run(dir, "Domains.exe");
+      Assert.Equal("first 5\nsecond 5\n", r.Item2);
+      Assert.Equal(0, r.Item1);
       Directory.Delete(dir, true);
    }
 
