@@ -161,7 +161,7 @@ partial class TelsalinNamespace {
    }
 
    static void EmitArg(ILGenerator il, int i, Type t) {
-      il.Emit(OpCodes.Ldarg, i);
+      il.Emit(OpCodes.Ldarg, (short)i);
       if(t.IsValueType) il.Emit(OpCodes.Box, t);
    }
 

@@ -72,7 +72,7 @@ unsafe partial class Module1 {
 			MethodBase[] ms = (MethodBase[])GetSavedObject(methods);
 			MethodBase m = ms[Match(sdyalog, ms, args, &refs, out a)];
 			if (baseref != 0)
-				m = m.DeclaringType.GetMethod("$BASE" + m.Name);
+				m = m.DeclaringType.GetMethod("$BASE" + m.Name, Array.ConvertAll(m.GetParameters(), p => p.ParameterType));
 			object result = m.Invoke(GetSavedObject(handle), a);
 			if (refs != 0)
 				FillByRefs((Telsalin.ByRef[])DeleteSavedObject((void*)refs), a);

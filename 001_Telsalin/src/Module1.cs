@@ -176,7 +176,7 @@ unsafe partial class Module1 {
 			}
 			else {
 				// A base call looks up the method named with a "$BASE" prefix on the declaring
-				// type; the parameter types gathered in at are not passed to that lookup.
+				// type, with the parameter types gathered in at.
 				if (((tagNET_FROM_APL1*)from_apl)->is_base != 0) {
 					ParameterInfo[] p = method.GetParameters();
 					Type[] at = new Type[((Array)(p))
@@ -187,7 +187,7 @@ unsafe partial class Module1 {
 						at[k] = p[k]
 					.ParameterType;
 					method = ((MethodBase)(((MemberInfo)method)
-				.DeclaringType.GetMethod(basename)));
+				.DeclaringType.GetMethod(basename, at)));
 				}
 				result = method.Invoke(o, args);
 				if (result != null) {
@@ -3261,7 +3261,7 @@ unsafe partial class Module1 {
 
 	public static char[] __ReadUnicodeFile(string file, int bytes_to_read) {
 		int count;
-		FileStream fs;
+		FileStream fs = null;
 		char[] result = null;
 
 		try {
@@ -3319,13 +3319,15 @@ unsafe partial class Module1 {
 					U16Enc.GetChars(bytes, 0, bytes_to_read, chars, 0);
 
 				}
-
-				// The stream is closed only on the normal path; any error returns null.
-				fs.Close();
 			}
 
 		}
+		// Any error returns null; the stream is closed either way.
 		catch (Exception) {
+		}
+		finally {
+			if (fs != null)
+				fs.Close();
 		}
 		return(result);
 	}

@@ -141,7 +141,7 @@ partial class TelsalinNamespace {
       if(null != bc) {
 
 	 IL.Emit(OpCodes.Ldarg_0);
-	 IL.Emit(OpCodes.Callvirt,bc);
+	 IL.Emit(OpCodes.Call,bc);
       }
       return (null == bc)?0:1;
    }
@@ -268,7 +268,7 @@ partial class TelsalinNamespace {
       ILGenerator ilg = builder.GetILGenerator();
       // Uses <= because argument 0 is the instance, so N declared arguments load N+1 values.
       for(int i = 0; i <= ArgTypes.Length;i++) {
-	 ilg.Emit(OpCodes.Ldarg,i);
+	 ilg.Emit(OpCodes.Ldarg,(short)i);
       }
 
       // Call rather than Callvirt, so the base body runs and not this type's override.

@@ -2,11 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Stubs;
 using Xunit;
 
 public interface ICalc { int Add(int a, int b); }
-public class EmitBase { public virtual int Twice(int x) { return 2 * x; } }
+public class EmitBase { public virtual int Twice(int x) { return 2 * x; } public virtual long Twice(long x) { return 2 * x; } }
 public class TagAttribute : Attribute { }
 
 /// <summary>
@@ -138,8 +139,8 @@ public unsafe class EmitTests {
    [Fact]
    public void OverridesAndInterfacesAreBound() {
       NewWorkspace("OvrWs");
-      Pocket* twice = Fn(null, "Twice", 32768, new[] { "System.Int32", "System.Int32", "x" }, new[] { "System.Double", "System.Double", "x" });
-      Assert.Equal(1u, apl.Entry<del_FindOverrideTargets>("FindOverrideTargets")(ref *apl.Block, Module1.SaveObject(typeof(EmitBase)), asms, Interpreter.Local(twice)));
+      Pocket* twice = Fn(null, "Twice", 32768, new[] { "System.Int32", "System.Int32", "x" }, new[] { "System.Double", "System.Double", "x" }, new[] { "System.Int64", "System.Int64", "x" });
+      Assert.Equal(2u, apl.Entry<del_FindOverrideTargets>("FindOverrideTargets")(ref *apl.Block, Module1.SaveObject(typeof(EmitBase)), asms, Interpreter.Local(twice)));
       void* d = Class("Derived", "EmitBase", "ICalc");
       Emit(d, twice);
       Emit(d, Fn(null, "ICalc.Add", 0, I2));
@@ -151,6 +152,17 @@ public unsafe class EmitTests {
       Assert.Equal(typeof(EmitBase), m.GetBaseDefinition().DeclaringType);
       Assert.NotNull(t.GetMethod("$BASETwice", new[] { typeof(int) }));
       Assert.Null(t.GetMethod("$BASETwice", new[] { typeof(double) }));
+      // A base call runs the base's overload of the same parameter types.
+      tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(64);
+      b->class_id = (int)Module1.SaveObject(new[] { m });
+      b->instance = (int)Module1.SaveObject(FormatterServices.GetUninitializedObject(t));
+      b->object_id = (int)Module1.SaveObject(new object[] { 4 });
+      b->is_base = 1;
+      Module1._InvokeMethodMatch(apl.Block, (tagNET_FROM_APL*)b);
+      Assert.Equal(8, Module1.GetSavedObject((void*)b->object_id));
+      LOCALP* lp = Interpreter.Local(Interpreter.Make(5));
+      Assert.Equal(0, apl.Entry<del_CallMethod>("CallMethod")(ref *apl.Block, (void*)b->instance, Module1.SaveObject(new[] { m }), lp, 1));
+      Assert.Equal(10, Interpreter.Read(lp->lp));
       MethodInfo target = t.GetInterfaceMap(typeof(ICalc)).TargetMethods[0];
       Assert.True(target.Name == "ICalc.Add" && target.IsPrivate);
       Type shape = a.GetType("IShape");
