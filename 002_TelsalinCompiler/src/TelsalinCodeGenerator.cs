@@ -341,7 +341,7 @@ namespace Telsalin.Compiler{
 					
 			// Now parse the output
 			// contains (x,y) : error j... : text 
-			FileStream output = new FileStream(redirectOutput,FileMode.Open,FileAccess.Read);
+			using (FileStream output = new FileStream(redirectOutput,FileMode.Open,FileAccess.Read))
 			if (output.Length > 0) {
 				StreamReader reader = new StreamReader(output);
 				string out_line ;
@@ -723,6 +723,11 @@ namespace Telsalin.Compiler{
 		 }
 
 		 protected override void GenerateMethodReturnStatement(CodeMethodReturnStatement e) {
+		 	// A return with no value leaves the function.
+		 	if (e.Expression == null) {
+		 		Output.Write(":Return");
+		 		return;
+		 	}
 		 	AV.Write(Output, "r") ;
             AV.Write(Output, AV.I.LeftArrow);
 			GenerateExpression(e.Expression);
@@ -1230,7 +1235,7 @@ namespace Telsalin.Compiler{
 					p.Add(par);
 				
 					
-			GenerateFnHeader("set" + e.Name, e.SetStatements, p, e.Attributes, null);
+			GenerateFnHeader("set_" + e.Name, e.SetStatements, p, e.Attributes, null);
          	
 		 	AV.Write(  Output , ":Implements PropertySet " ) ;
 		 	AV.Write(  Output , e.Name) ;
@@ -1580,13 +1585,11 @@ namespace Telsalin.Compiler{
 
 
 		protected override string CreateEscapedIdentifier(string e) {
-			OutputComment(e.ToString());
             return e.ToString();
         }
 
 
 		protected override string CreateValidIdentifier(string e) {
-			OutputComment(e.ToString());
 			return e.ToString();
         }
                

@@ -54,6 +54,9 @@ public class GeneratorTests {
       Assert.EndsWith(":EndClass \n:EndNamespace\n", apl);
       Assert.Equal(Gen((p, w, o) => p.GenerateCodeFromNamespace(ns, w, o)).Trim(), apl.Trim());
       Assert.Contains(":Class Counter", Gen((p, w, o) => p.GenerateCodeFromType(c, w, o)));
+      // Outside generation, identifiers come back as they are.
+      Assert.Equal("Counter", new TelsalinCodeProvider().CreateEscapedIdentifier("Counter"));
+      Assert.Equal("Counter", new TelsalinCodeProvider().CreateValidIdentifier("Counter"));
    }
 
    [Fact]
@@ -113,6 +116,7 @@ public class GeneratorTests {
       Assert.Equal("x←(x+1)\n", Stmt(new CodeAssignStatement(V("x"), Op(V("x"), CodeBinaryOperatorType.Add, P(1)))));
       Assert.Equal("v[⎕IO+0]←⊂'ab'\n", Stmt(new CodeAssignStatement(new CodeArrayIndexerExpression(V("v"), P(0)), P("ab"))));
       Assert.Equal("r←x", Stmt(new CodeMethodReturnStatement(V("x"))));
+      Assert.Equal(":Return", Stmt(new CodeMethodReturnStatement()));
       Assert.Equal("⍝ note\n", Stmt(new CodeCommentStatement("note")));
       Assert.Equal("o.Go", Stmt(new CodeExpressionStatement(new CodeMethodInvokeExpression(V("o"), "Go"))));
       Assert.Equal(";System.Int32 i←0\n", Stmt(new CodeVariableDeclarationStatement(typeof(int), "i", P(0))));
@@ -155,6 +159,7 @@ public class GeneratorTests {
       Assert.Contains(":Implements PropertyGet P\n", apl);
       Assert.Contains("∇set_P args;⎕IO;⎕ML;value\n", apl);
       Assert.Contains(":Implements PropertySet P\n", apl);
+      Assert.Contains(":Signature set_P System.Int32 value\n", apl);
       Assert.Contains("value←args.NewValue\nf←value\n", apl);
 
       CodeConstructor c = new CodeConstructor { Attributes = MemberAttributes.Public };
