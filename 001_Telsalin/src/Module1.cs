@@ -3322,8 +3322,8 @@ unsafe partial class Module1 {
 			}
 
 		}
-		// Any error returns null; the stream is closed either way.
 		catch (Exception) {
+			// Any error returns null; the stream is closed either way.
 		}
 		finally {
 			if (fs != null)
