@@ -186,7 +186,7 @@ namespace Stubs {
       }
 
       /// <summary>
-      /// The flags (those of 001_Telsalin/src/Emit.cs) of the words of an :Access or :Field statement.
+      /// The flags (those of Telsalin/src/Emit.cs) of the words of an :Access or :Field statement.
       /// </summary>
       static uint Flags(string words) {
          uint f = 0;

@@ -1,5 +1,5 @@
 // Part of the interpreter stand-in: the pockets it hands the bridge's emit entries (the layouts
-// are those 001_Telsalin/src/Emit.cs gives): nested vectors of names, 32-bit flags and lists.
+// are those Telsalin/src/Emit.cs gives): nested vectors of names, 32-bit flags and lists.
 namespace Stubs {
    public unsafe partial class Interpreter {
       /// <summary>
