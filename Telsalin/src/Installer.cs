@@ -69,7 +69,7 @@ unsafe partial class Module1 {
 	/// fit and ended by a zero byte; returns the string's full length, so a result of len or more
 	/// tells the caller that the buffer was too small.
 	/// </summary>
-	public static unsafe int pd(string s, sbyte* cp, int len) {
+	public static unsafe int StringToBuffer(string s, sbyte* cp, int len) {
 		byte[] b = Encoding.Default.GetBytes(s);
 		int i;
 		for (i = 0; i < b.Length && i < len - 1; i++)

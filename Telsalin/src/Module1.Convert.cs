@@ -31,7 +31,7 @@ unsafe partial class Module1 {
 	/// holding a handle of its own (0 for null): the interpreter frees each such handle on its own
 	/// (Destroy), so a handle given before may be freed already and is never given again.
 	/// </summary>
-	public static unsafe Pocket* oa(sTelsalinInterfaces* sdyalog, object obj, int reuse) {
+	public static unsafe Pocket* ObjectToPock(sTelsalinInterfaces* sdyalog, object obj, int reuse) {
 		int rank = 0, e = 6, bytes = 4, cell = 22741;
 		Array a = null;
 		if (obj != null && !should_save_object(obj, null, null)) {
@@ -81,7 +81,7 @@ unsafe partial class Module1 {
 				case 3: ((short*)d)[i] = Convert.ToInt16(o); break;
 				case 4: ((int*)d)[i] = Convert.ToInt32(o); break;
 				case 5: ((double*)d)[i] = Convert.ToDouble(o); break;
-				default: ((int*)d)[i] = (int)oa(sdyalog, o, reuse); break;
+				default: ((int*)d)[i] = (int)ObjectToPock(sdyalog, o, reuse); break;
 			}
 			i++;
 		}
@@ -108,7 +108,7 @@ unsafe partial class Module1 {
 		Type t = typeof(object);
 		int rank = (p->_o_i_nsr__cell >> 4) & 15;
 		if (unchecked((short)(p->_o_i_nsr__cell)) != 22741 && _IsFunction(p) == null) {
-			t = ou(t, p);
+			t = ArrayElementType(t, p);
 			if (rank == 1)
 				t = (t == typeof(char)) ? typeof(string) : t.MakeArrayType();
 			else if (rank > 1)
@@ -148,7 +148,7 @@ unsafe partial class Module1 {
 				throw(new TelsalinNoConversionException("no conversion of this array to " + t));
 			return(r);
 		}
-		return(Coerce((el < 0 || t.IsArray) ? PockToObject(sdyalog, p) : PockToType(sdyalog, p, el, ou(t, p)), t));
+		return(Coerce((el < 0 || t.IsArray) ? PockToObject(sdyalog, p) : PockToType(sdyalog, p, el, ArrayElementType(t, p)), t));
 	}
 
 	/// <summary>
@@ -176,7 +176,7 @@ unsafe partial class Module1 {
 	/// The element type of the .NET array to build: an array target's own, otherwise the one
 	/// that the pocket's data maps to.
 	/// </summary>
-	public static unsafe Type ou(Type t, Pocket* p) {
+	public static unsafe Type ArrayElementType(Type t, Pocket* p) {
 		if (t.IsArray)
 			return(t.GetElementType());
 		switch ((p->_o_i_nsr__cell >> 8) & 15) {
@@ -196,7 +196,7 @@ unsafe partial class Module1 {
 	/// <summary>
 	/// The general coercion's score: the lowest, given when the pocket converts to t at all.
 	/// </summary>
-	public static unsafe int of(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode) {
+	public static unsafe int CanCoerceGeneral(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, TypeCode tcode) {
 		try {
 			PockToType(sdyalog, p, -1, t);
 			return(1);
@@ -206,7 +206,7 @@ unsafe partial class Module1 {
 		}
 	}
 
-	public static unsafe int oj(Pocket* p, Type t, TypeCode tcode) {
+	public static unsafe int CanCoerceInt8(Pocket* p, Type t, TypeCode tcode) {
 		// 8-bit integers prefer Int32, the interpreter's own integers, then the types that hold
 		// them, then floating point; enums take 50 as CanCoerceBoolean gives them.
 		if (t.IsEnum)
@@ -231,16 +231,16 @@ unsafe partial class Module1 {
 		}
 	}
 
-	public static unsafe int ok(Pocket* p, Type t, TypeCode tcode) {
+	public static unsafe int CanCoerceInt16(Pocket* p, Type t, TypeCode tcode) {
 		// A 16-bit integer is cut to fit a Byte, so that target scores low.
-		return((tcode == TypeCode.Byte && !t.IsEnum) ? 40 : oj(p, t, tcode));
+		return((tcode == TypeCode.Byte && !t.IsEnum) ? 40 : CanCoerceInt8(p, t, tcode));
 	}
 
-	public static unsafe int ol(Pocket* p, Type t, TypeCode tcode) {
+	public static unsafe int CanCoerceInt32(Pocket* p, Type t, TypeCode tcode) {
 		// No converter takes 32-bit integers to the narrower types.
 		if (!t.IsEnum && (tcode == TypeCode.Byte || tcode == TypeCode.Int16 || tcode == TypeCode.UInt16))
 			return(0);
-		return(oj(p, t, tcode));
+		return(CanCoerceInt8(p, t, tcode));
 	}
 
 	/// <summary>

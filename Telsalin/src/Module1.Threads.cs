@@ -13,7 +13,7 @@ unsafe partial class Module1 {
 	/// The .NET thread of the map enters the interpreter's thread loop, which runs the
 	/// interpreter's work on it until the thread is aborted.
 	/// </summary>
-	public static unsafe int ow(sTelsalinInterfaces* sdyalog, ThreadMap* map, void* a, void* b) {
+	public static unsafe int RunThreadLoop(sTelsalinInterfaces* sdyalog, ThreadMap* map, void* a, void* b) {
 		return(((ThreadLoopFn)Marshal.GetDelegateForFunctionPointer((IntPtr)sdyalog->sync->ThreadLoop, typeof(ThreadLoopFn)))(map, a, b));
 	}
 

@@ -632,11 +632,11 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe Pocket* ObjectToPock(sTelsalinInterfaces* sdyalog, object obj) {
-		return(oa(sdyalog, obj, 1));
+		return(ObjectToPock(sdyalog, obj, 1));
 	}
 
 	public static unsafe Pocket* ObjectToNewPock(sTelsalinInterfaces* sdyalog, object obj) {
-		return(oa(sdyalog, obj, 0));
+		return(ObjectToPock(sdyalog, obj, 0));
 	}
 
 	public static unsafe uint Bound(Pocket* p) {
@@ -1120,15 +1120,15 @@ unsafe partial class Module1 {
 						result += r;
 						break;
 					case 2:
-						r = oj(p, et, tcode);
+						r = CanCoerceInt8(p, et, tcode);
 						result += r;
 						break;
 					case 3:
-						r = ok(p, et, tcode);
+						r = CanCoerceInt16(p, et, tcode);
 						result += r;
 						break;
 					case 4:
-						r = ol(p, et, tcode);
+						r = CanCoerceInt32(p, et, tcode);
 						result += r;
 						break;
 					case 5:
@@ -1145,7 +1145,7 @@ unsafe partial class Module1 {
 				if (r != 0)
 					return(result);
 			}
-			result += of(sdyalog, p, t, tcode);
+			result += CanCoerceGeneral(sdyalog, p, t, tcode);
 		}
 		return(result);
 	}
@@ -1242,7 +1242,7 @@ unsafe partial class Module1 {
 		if (t.IsInstanceOfType(a)
 	)
 			return(((t.Equals(TelsalinNetUtils.typeof_Object()))?4:200));
-		if (of(sdyalog, p, t, tcode) != 0)
+		if (CanCoerceGeneral(sdyalog, p, t, tcode) != 0)
 			return(2);
 		// An enum value passed to a non-enum Int32 parameter scores 50, the same as a widening
 		// numeric conversion.
@@ -1451,7 +1451,7 @@ unsafe partial class Module1 {
 		s.Initialize();
 		for (k = 0; k < r; k++)
 			s[k] = (int)(((Pocket*)((Pocket*)((Pocket*)(p))) + 3 + k))[0];
-		return(Array.CreateInstance(ou(t, p), s));
+		return(Array.CreateInstance(ArrayElementType(t, p), s));
 	}
 
 	public static unsafe void APLCHARFillArrayChar(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
@@ -1480,7 +1480,7 @@ unsafe partial class Module1 {
 			// from the data area.
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				ushort c = (ushort)(TelsalinNet.AV.ToUnicode((byte)((ch++)[0])));
@@ -1533,7 +1533,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				byte c = (byte)((b++)[0]);
@@ -1583,7 +1583,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				short c = (short)((b++)[0]);
@@ -1634,7 +1634,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				ushort c = (ushort)((b++)[0]);
@@ -1684,7 +1684,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				int c = (int)((b++)[0]);
@@ -1735,7 +1735,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
@@ -1786,7 +1786,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				double c = (double)((b++)[0]);
@@ -1836,7 +1836,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				float c = (float)((b++)[0]);
@@ -1887,7 +1887,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				byte c = (byte)((b++)[0]);
@@ -1937,7 +1937,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				short c = (short)((b++)[0]);
@@ -1988,7 +1988,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				ushort c = (ushort)((b++)[0]);
@@ -2038,7 +2038,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				int c = (int)((b++)[0]);
@@ -2089,7 +2089,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
@@ -2139,7 +2139,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				double c = (double)((b++)[0]);
@@ -2189,7 +2189,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				float c = (float)((b++)[0]);
@@ -2239,7 +2239,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				int c = (int)((b++)[0]);
@@ -2290,7 +2290,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
@@ -2340,7 +2340,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				double c = (double)((b++)[0]);
@@ -2390,7 +2390,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				float c = (float)((b++)[0]);
@@ -2441,7 +2441,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				float c = (float)((b++)[0]);
@@ -2492,7 +2492,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				double c = (double)((b++)[0]);
@@ -2542,7 +2542,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ou(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
 			else {
 				int c = (int)((b++)[0]);
@@ -3455,7 +3455,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int GetNetConfigFile(sbyte* cp, int len) {
-		return(pd(RuntimeEnvironment.SystemConfigurationFile, cp, len));
+		return(StringToBuffer(RuntimeEnvironment.SystemConfigurationFile, cp, len));
 	}
 
 	public static int _AddAPLSupport(int is64bit) {

@@ -33,7 +33,7 @@ public unsafe class ThreadSync {
 	 IntPtr pr = (IntPtr)gch;	    
 	 _map->hDelegates = (void *)pr;
 	 _map->threadId = (uint)Module1.GetCurrentThreadId();
-	 Module1.ow(_sdyalog,_map,null,null);
+	 Module1.RunThreadLoop(_sdyalog,_map,null,null);
       } catch(Exception e) {
 	 if(!TelsalinNet.Utils.IsThreadAbortException(e))
 	    throw e;
