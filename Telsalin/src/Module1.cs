@@ -324,7 +324,7 @@ unsafe partial class Module1 {
 		for (i = 0; i < mInfo.Length; i++)
 			if (mInfo[i] != null && !mInfo[i].DeclaringType.Equals(t))
 				for (j = 0; j < mInfo.Length; j++)
-					if (i != j && mInfo[j] != null && mInfo[i] != null && 0 == string.Compare(((object)mInfo[i]).ToString(), ((object)mInfo[j]).ToString())) {
+					if (i != j && mInfo[j] != null && mInfo[i] != null && 0 == string.Compare(mInfo[i].ToString(), mInfo[j].ToString())) {
 						mInfo[i] = null;
 						n--;
 					}
@@ -519,7 +519,7 @@ unsafe partial class Module1 {
 			if (t1.Equals(t2) && t1.IsEnum) {
 				// Enum values of the same type are combined with a bitwise or of their Int32
 				// values, so 1 and 4 give 5.
-				int vr = (Convert.ToInt32(((object)o2))) | (Convert.ToInt32(((object)o1)));
+				int vr = (Convert.ToInt32(o2)) | (Convert.ToInt32(o1));
 				v = Enum.ToObject(t1, vr);
 				rslt->lp = ObjectToPock(sdyalog, v);
 				return(1);
@@ -626,7 +626,7 @@ unsafe partial class Module1 {
 		);
 			lower[i] = a.GetLowerBound(i
 		);
-			((int*)((Pocket*)((Pocket*)((Pocket*)(p))) + 3 + i))[0] = 1 - (lower[i]) + (upper[i]);
+			((int*)(p + 3 + i))[0] = 1 - (lower[i]) + (upper[i]);
 			elem[i] = lower[i];
 		}
 	}
@@ -658,7 +658,7 @@ unsafe partial class Module1 {
 					if (rank > 0) {
 						// The shape words start at slot 3, one per axis; for shape 2 3 4 the loop
 						// yields 24.
-						Pocket* px = (Pocket*)((Pocket*)((Pocket*)(p)) + 3);
+						Pocket* px = p + 3;
 						int r = rank;
 						do {
 							result *= (uint)((px++)[0]);
@@ -701,7 +701,7 @@ unsafe partial class Module1 {
 		// Data begins after the three header slots and one shape slot per axis; the rank is taken
 		// from bits 4 to 7 of slot 2, so a rank-2 array starts at slot 5.
 		if (p != null)
-			return(AVToString(((byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), Bound(p)));
+			return(AVToString(((byte*)(p + 3 + (((p)[2] >> 4) & 15))), Bound(p)));
 		else
 			return(null);
 	}
@@ -929,22 +929,22 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int _EmitFunction(void* ws, void* ns, LOCALP* fn) {
-		TelsalinNamespace dn = (((object)GetSavedObject(ns)) as TelsalinNamespace);
-		TelsalinWorkspace dw = (((object)GetSavedObject(ws)) as TelsalinWorkspace);
+		TelsalinNamespace dn = (GetSavedObject(ns) as TelsalinNamespace);
+		TelsalinWorkspace dw = (GetSavedObject(ws) as TelsalinWorkspace);
 		dn.EmitFunctionOverloads(dw._NamespaceDictionary, fn);
 		return(1);
 	}
 
 	public static unsafe int _EmitField(void* ws, void* ns, LOCALP* fld, uint flags) {
-		TelsalinNamespace dn = (((object)GetSavedObject(ns)) as TelsalinNamespace);
-		TelsalinWorkspace dw = (((object)GetSavedObject(ws)) as TelsalinWorkspace);
+		TelsalinNamespace dn = (GetSavedObject(ns) as TelsalinNamespace);
+		TelsalinWorkspace dw = (GetSavedObject(ws) as TelsalinWorkspace);
 		dn.EmitField(dw._NamespaceDictionary, fld, flags);
 		return(1);
 	}
 
 	public static unsafe int _EmitEvent(void* ws, void* ns, LOCALP* @event) {
-		TelsalinNamespace dn = (((object)GetSavedObject(ns)) as TelsalinNamespace);
-		TelsalinWorkspace dw = (((object)GetSavedObject(ws)) as TelsalinWorkspace);
+		TelsalinNamespace dn = (GetSavedObject(ns) as TelsalinNamespace);
+		TelsalinWorkspace dw = (GetSavedObject(ws) as TelsalinWorkspace);
 		dn.EmitEvent(dw._NamespaceDictionary, @event);
 		return(1);
 	}
@@ -952,26 +952,26 @@ unsafe partial class Module1 {
 	public static unsafe void* _NewNamespace(void* hWS, void* hNS, LOCALP* Class, int id, sbyte* name, sbyte* @base, sbyte* ints, sbyte* file, void* asms, int dbg) {
 		void* sub;
 		if (hNS != null)
-			sub = SaveObject((((object)GetSavedObject(hNS)) as TelsalinNamespace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
+			sub = SaveObject((GetSavedObject(hNS) as TelsalinNamespace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
 		);
 		else
-			sub = SaveObject((((object)GetSavedObject(hWS)) as TelsalinWorkspace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
+			sub = SaveObject((GetSavedObject(hWS) as TelsalinWorkspace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
 		);
 		return(sub);
 	}
 
 	public static unsafe void* _FinalizeWorkspace(void* hEmit, sbyte* name, sbyte* resource, sbyte* wsid) {
-		return((((object)GetSavedObject(hEmit)) as TelsalinWorkspace).FinalizeWorkspace(name, resource, wsid)
+		return((GetSavedObject(hEmit) as TelsalinWorkspace).FinalizeWorkspace(name, resource, wsid)
 	);
 	}
 
 	public static unsafe Type _GetTypeBuilder(void* hEmit) {
-		return((((object)GetSavedObject(hEmit)) as TelsalinNamespace)
+		return((GetSavedObject(hEmit) as TelsalinNamespace)
 	._TypeBuilder);
 	}
 
 	public static unsafe int _FinalizeNamespace(void* hEmit) {
-		return((((object)GetSavedObject(hEmit)) as TelsalinNamespace).FinalizeNamespace()
+		return((GetSavedObject(hEmit) as TelsalinNamespace).FinalizeNamespace()
 	);
 	}
 
@@ -1220,7 +1220,7 @@ unsafe partial class Module1 {
 			TypeCode ettc = Type.GetTypeCode(et);
 			// For an array target only the first enclosed item is scored, as a sample for the
 			// whole array.
-			Pocket* pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15));
+			Pocket* pa = p + 3 + (((p)[2] >> 4) & 15);
 			result = CallCanCoerce(sdyalog, (Pocket*)(pa[0]), et, ettc);
 		}
 		return(result);
@@ -1310,7 +1310,7 @@ unsafe partial class Module1 {
 		uint type;
 		object[] result = new object[@params.Length];
 		for (j = 0; j < @params.Length; j++) {
-			type = unchecked((uint)(((uint*)((Pocket*)((Pocket*)((Pocket*)(p)) + 2)))[0]));
+			type = unchecked((uint)(((uint*)(p + 2))[0]));
 			// For a nested vector each parameter takes its own item from slot rank+3+j; otherwise
 			// the whole pocket is passed together with the parameter index j.
 			if ((type & 3840) == 1536) {
@@ -1450,7 +1450,7 @@ unsafe partial class Module1 {
 		int[] s = new int[r];
 		s.Initialize();
 		for (k = 0; k < r; k++)
-			s[k] = (int)(((Pocket*)((Pocket*)((Pocket*)(p))) + 3 + k))[0];
+			s[k] = (int)(p + 3 + k)[0];
 		return(Array.CreateInstance(ArrayElementType(t, p), s));
 	}
 
@@ -1463,7 +1463,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* ch = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		sbyte* ch = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1471,14 +1471,14 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			// Nested pockets convert each item through PockToType; simple data is read directly
 			// from the data area.
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1517,8 +1517,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1526,12 +1525,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1568,7 +1567,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1576,12 +1575,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1618,8 +1617,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		byte* b = (byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		byte* b = (byte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1627,12 +1625,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1669,7 +1667,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1677,12 +1675,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1719,8 +1717,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		byte* b = (byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		byte* b = (byte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1728,12 +1725,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1770,8 +1767,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1779,12 +1775,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1821,7 +1817,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1829,12 +1825,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1871,8 +1867,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		short* b = (short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1880,12 +1875,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1922,7 +1917,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		short* b = (short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1930,12 +1925,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -1972,8 +1967,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		ushort* b = (ushort*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		ushort* b = (ushort*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -1981,12 +1975,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2023,7 +2017,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		short* b = (short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2031,12 +2025,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2073,8 +2067,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		ushort* b = (ushort*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		ushort* b = (ushort*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2082,12 +2075,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2124,7 +2117,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		short* b = (short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2132,12 +2125,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2174,7 +2167,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		short* b = (short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2182,12 +2175,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2224,7 +2217,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		int* b = (int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2232,12 +2225,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2274,8 +2267,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		uint* b = (uint*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		uint* b = (uint*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2283,12 +2275,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2325,7 +2317,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		int* b = (int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2333,12 +2325,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2375,7 +2367,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		int* b = (int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2383,12 +2375,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2425,8 +2417,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		double* b = (double*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		double* b = (double*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2434,12 +2425,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2476,8 +2467,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		double* b = (double*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15
-	)));
+		double* b = (double*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2485,12 +2475,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2527,7 +2517,7 @@ unsafe partial class Module1 {
 		Pocket* pa;
 		uint[] s;
 		uint underBound;
-		int* b = (int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
 		dummyIndex = new int[r];
@@ -2535,12 +2525,12 @@ unsafe partial class Module1 {
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
-			pa = (Pocket*)((Pocket*)((Pocket*)(p)) + 3 + j);
+			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
 			dummyIndex[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
-			if ((unchecked((uint)(((Pocket*)((Pocket*)((Pocket*)(p))) + 2))[0]) & 3840) == 1536) {
+			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
 				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
 			}
@@ -2616,7 +2606,7 @@ unsafe partial class Module1 {
 				underBound = (int)Bound(p);
 				cs = new char[underBound];
 				cs.Initialize();
-				sbyte* b = (sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)));
+				sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 				for (i = 0; i < underBound; i++)
 					cs[i] = (char)(TelsalinNet.AV.ToUnicode(((byte*)(b))[i]));
 				result = cs;
@@ -2628,11 +2618,11 @@ unsafe partial class Module1 {
 			if (el >= 0) {
 			// Characters are stored as one byte each and mapped to Unicode through the
 			// interpreter's atomic vector.
-			s = (ushort)(TelsalinNet.AV.ToUnicode(((byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]));
+			s = (ushort)(TelsalinNet.AV.ToUnicode(((byte*)(p + 3 + (((p)[2] >> 4) & 15)))[el]));
 			result = (char)(s);
 		}
 		else {
-			c = (ushort)(TelsalinNet.AV.ToUnicode(((byte*)(((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[0]));
+			c = (ushort)(TelsalinNet.AV.ToUnicode(((byte*)(p + 3 + (((p)[2] >> 4) & 15)))[0]));
 			result = (char)(c);
 		}
 		return(result);
@@ -2814,7 +2804,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (byte[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (byte[])a, 0, a
 			.Length);
 			else
 				APLSINTFillArrayByte(sdyalog, p, t, a);
@@ -2824,7 +2814,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				b = ((byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				b = ((byte*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -2844,7 +2834,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				short b = ((sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				short b = ((sbyte*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -2864,7 +2854,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				ushort b = ((byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				ushort b = ((byte*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -2884,7 +2874,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (int)(((sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (int)(((sbyte*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -2903,7 +2893,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (uint)(((byte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (uint)(((byte*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -2922,7 +2912,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				double b = ((sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				double b = ((sbyte*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -2942,7 +2932,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				float b = ((sbyte*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				float b = ((sbyte*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -2962,7 +2952,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				byte b = (byte)((((short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el]);
+				byte b = (byte)((((short*)(p + 3 + (((p)[2] >> 4) & 15))))[el]);
 				result = b;
 			}
 			else
@@ -2977,7 +2967,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (short[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a
 			.Length);
 			else
 				APLINTGFillArrayInt16(sdyalog, p, t, a);
@@ -2986,7 +2976,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				short b = (short)((((short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el]);
+				short b = (short)((((short*)(p + 3 + (((p)[2] >> 4) & 15))))[el]);
 				result = b;
 			}
 			else
@@ -3001,7 +2991,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (short[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a
 			.Length);
 			else
 				APLINTGFillArrayUInt16(sdyalog, p, t, a);
@@ -3010,7 +3000,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				ushort b = (ushort)((((ushort*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el]);
+				ushort b = (ushort)((((ushort*)(p + 3 + (((p)[2] >> 4) & 15))))[el]);
 				result = b;
 			}
 			else
@@ -3030,7 +3020,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (int)(((short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (int)(((short*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -3049,7 +3039,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (uint)(((ushort*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (uint)(((ushort*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -3068,7 +3058,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				double b = (((short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el];
+				double b = (((short*)(p + 3 + (((p)[2] >> 4) & 15))))[el];
 				result = b;
 			}
 			else
@@ -3088,7 +3078,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				float b = (((short*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el];
+				float b = (((short*)(p + 3 + (((p)[2] >> 4) & 15))))[el];
 				result = b;
 			}
 			else
@@ -3103,7 +3093,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (int[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a
 			.Length);
 			else
 				APLLONGFillArrayInt32(sdyalog, p, t, a);
@@ -3112,7 +3102,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (int)(((int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (int)(((int*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -3126,7 +3116,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (int[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a
 			.Length);
 			else
 				APLLONGFillArrayUInt32(sdyalog, p, t, a);
@@ -3135,7 +3125,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				result = (uint)(((int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el]);
+				result = (uint)(((int*)(p + 3 + (((p)[2] >> 4) & 15)))[el]);
 			}
 			else
 				result = PockToObject(sdyalog, p);
@@ -3154,7 +3144,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				double b = ((int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				double b = ((int*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -3174,7 +3164,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				float b = ((int*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15))))[el];
+				float b = ((int*)(p + 3 + (((p)[2] >> 4) & 15)))[el];
 				result = b;
 			}
 			else
@@ -3189,7 +3179,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))), (double[])a, 0, a
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (double[])a, 0, a
 			.Length);
 			else
 				APLDOUBFillArrayDouble(sdyalog, p, t, a);
@@ -3198,7 +3188,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				double b = (((double*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el];
+				double b = (((double*)(p + 3 + (((p)[2] >> 4) & 15))))[el];
 				result = b;
 			}
 			else
@@ -3218,7 +3208,7 @@ unsafe partial class Module1 {
 			if (el <= 0)
 				el = 0;
 			if (el >= 0) {
-				float b = (float)((((double*)((Pocket*)((Pocket*)((Pocket*)(p)) + 3 + (((p)[2] >> 4) & 15)))))[el]);
+				float b = (float)((((double*)(p + 3 + (((p)[2] >> 4) & 15))))[el]);
 				result = b;
 			}
 			else
