@@ -179,15 +179,11 @@ unsafe partial class Module1 {
 				// type, with the parameter types gathered in at.
 				if (((tagNET_FROM_APL1*)from_apl)->is_base != 0) {
 					ParameterInfo[] p = method.GetParameters();
-					Type[] at = new Type[((Array)(p))
-				.Length];
-					string basename = ("$BASE" + ((MemberInfo)method)
-				.Name);
+					Type[] at = new Type[p.Length];
+					string basename = ("$BASE" + method.Name);
 					for (k = 0; k < at.Length; k++)
-						at[k] = p[k]
-					.ParameterType;
-					method = ((MethodBase)(((MemberInfo)method)
-				.DeclaringType.GetMethod(basename, at)));
+						at[k] = p[k].ParameterType;
+					method = method.DeclaringType.GetMethod(basename, at);
 				}
 				result = method.Invoke(o, args);
 				if (result != null) {
@@ -248,8 +244,7 @@ unsafe partial class Module1 {
 			bms = (MethodBase[])ms;
 			// Only the first overload's name is used, since all entries share a name.
 			if (ms != null)
-				return(((MemberInfo)(((object[])ms)[0]))
-			.Name);
+				return(((MemberInfo)(((object[])ms)[0])).Name);
 		}
 		catch (Exception) {
 		}
@@ -263,12 +258,9 @@ unsafe partial class Module1 {
 			// directly.
 			object o = GetSavedObject(handle);
 			fs = (FieldInfo[])GetSavedObject(method);
-			string name = fs[0]
-			.Name;
-			object v = PockToType(sdyalog, args->lp, -1, fs[0]
-			.FieldType);
-			fs[0]
-			.SetValue(o, v);
+			string name = fs[0].Name;
+			object v = PockToType(sdyalog, args->lp, -1, fs[0].FieldType);
+			fs[0].SetValue(o, v);
 		}
 		catch (Exception exc) {
 			exc = GetInnerException(exc);
@@ -301,8 +293,7 @@ unsafe partial class Module1 {
 		int j;
 		MemberInfo[] mi;
 		mi = t.FindMembers(MemberTypes.Method, binding, Type.FilterName, name);
-		MethodInfo[] result = new MethodInfo[((Array)(mi))
-	.Length];
+		MethodInfo[] result = new MethodInfo[mi.Length];
 		for (j = 0; j < mi.Length; j++)
 			result[j] = mi[j]
 	 as MethodInfo;
@@ -417,8 +408,7 @@ unsafe partial class Module1 {
 		try {
 			// An empty name or a null assembly list gives null; the first assembly that knows the
 			// type wins.
-			if (ass != null && ((s)
-		.Length != 0)) {
+			if (ass != null && (s.Length != 0)) {
 				System.Reflection.Assembly[] a = (System.Reflection.Assembly[])GetSavedObject(ass);
 				for (int i = 0; i < a.Length; i++) {
 					if (a[i] != null) {
@@ -453,8 +443,7 @@ unsafe partial class Module1 {
 	public static unsafe int _LoadAssembly(sTelsalinInterfaces* sdyalog, sbyte* file, int win_read) {
 		System.Reflection.Assembly ass = null;
 		try {
-			ass = System.Reflection.Assembly.LoadFrom(new string(file)
-		);
+			ass = System.Reflection.Assembly.LoadFrom(new string(file));
 			// A load failure returns 0; metadata is read only when win_read is nonzero.
 			if (ass != null)
 				if (win_read != 0)
@@ -471,8 +460,7 @@ unsafe partial class Module1 {
 		string n = Path.GetFileName(name);
 		for (i = 0; i < all.Length; i++)
 			try {
-				s = Path.GetFileName(all[i]
-			.CodeBase);
+				s = Path.GetFileName(all[i].CodeBase);
 				// Assemblies are matched by file name only, ignoring case and folder.
 				if (0 == string.Compare(n, s, true))
 					return(all[i]);
@@ -552,8 +540,7 @@ unsafe partial class Module1 {
 		s = AVToString(((byte*)(cp)), strlen(cp));
 		Type t;
 		if (ptype != null)
-			t = (((Type)GetSavedObject(ptype)))
-		.GetNestedType(s);
+			t = ((Type)GetSavedObject(ptype)).GetNestedType(s);
 		else
 			t = _IsType(ass, s);
 		return(SaveObject(t));
@@ -575,19 +562,15 @@ unsafe partial class Module1 {
 		string mname = AVToString(name, nlen);
 		object o = GetSavedObject(type);
 		flags = 0;
-		MemberInfo[] mi = ((Type)o)
-	.FindMembers(MemberTypes.Method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, mname);
+		MemberInfo[] mi = ((Type)o).FindMembers(MemberTypes.Method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, mname);
 		if (mi.Length > 0) {
 			// The member attribute bits are mapped to bridge flags: 64 (virtual) gives 32768, 16
 			// (static) adds 64, and any of 6 adds 1.
-			if ((uint)((uint)(((MethodBase)mi[0])
-		.Attributes) & 64) != 0)
+			if ((uint)((uint)(((MethodBase)mi[0]).Attributes) & 64) != 0)
 				flags = 32768;
-			if (((uint)(((MethodBase)mi[0])
-		.Attributes) & 16) != 0)
+			if (((uint)(((MethodBase)mi[0]).Attributes) & 16) != 0)
 				flags |= 64;
-			if (((uint)(((MethodBase)mi[0])
-		.Attributes) & 6) != 0)
+			if (((uint)(((MethodBase)mi[0]).Attributes) & 6) != 0)
 				flags |= 1;
 		}
 		return(flags);
@@ -605,16 +588,13 @@ unsafe partial class Module1 {
 		ifinfo = it.GetMethod(sname, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
 		info = null;
 		if (ifinfo != null) {
-			pinfos = ((MethodBase)ifinfo)
-		.GetParameters();
-			atypes = new Type[((Array)(pinfos))
-		.Length];
+			pinfos = ifinfo.GetParameters();
+			atypes = new Type[pinfos.Length];
 			for (i = 0; i < atypes.Length; i++)
-				atypes[i] = pinfos[i]
-			.ParameterType;
+				atypes[i] = pinfos[i].ParameterType;
 			// The class method must match the interface method by name and by exact parameter
 			// types.
-			info = ct.GetMethod(sname, (System.Type[])atypes);
+			info = ct.GetMethod(sname, atypes);
 		}
 		return(((null == info)?(uint)0:(uint)1));
 	}
@@ -622,10 +602,8 @@ unsafe partial class Module1 {
 	public static unsafe void SetShapeFromArray(Array a, Pocket* p, int[] lower, int[] upper, int[] elem) {
 		int r = a.Rank;
 		for (int i = 0; i < r; i++) {
-			upper[i] = a.GetUpperBound(i
-		);
-			lower[i] = a.GetLowerBound(i
-		);
+			upper[i] = a.GetUpperBound(i);
+			lower[i] = a.GetLowerBound(i);
 			((int*)(p + 3 + i))[0] = 1 - (lower[i]) + (upper[i]);
 			elem[i] = lower[i];
 		}
@@ -952,17 +930,14 @@ unsafe partial class Module1 {
 	public static unsafe void* _NewNamespace(void* hWS, void* hNS, LOCALP* Class, int id, sbyte* name, sbyte* @base, sbyte* ints, sbyte* file, void* asms, int dbg) {
 		void* sub;
 		if (hNS != null)
-			sub = SaveObject((GetSavedObject(hNS) as TelsalinNamespace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
-		);
+			sub = SaveObject((GetSavedObject(hNS) as TelsalinNamespace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg));
 		else
-			sub = SaveObject((GetSavedObject(hWS) as TelsalinWorkspace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg)
-		);
+			sub = SaveObject((GetSavedObject(hWS) as TelsalinWorkspace).AddNamespace(Class, id, name, @base, ints, file, asms, dbg));
 		return(sub);
 	}
 
 	public static unsafe void* _FinalizeWorkspace(void* hEmit, sbyte* name, sbyte* resource, sbyte* wsid) {
-		return((GetSavedObject(hEmit) as TelsalinWorkspace).FinalizeWorkspace(name, resource, wsid)
-	);
+		return((GetSavedObject(hEmit) as TelsalinWorkspace).FinalizeWorkspace(name, resource, wsid));
 	}
 
 	public static unsafe Type _GetTypeBuilder(void* hEmit) {
@@ -971,8 +946,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int _FinalizeNamespace(void* hEmit) {
-		return((GetSavedObject(hEmit) as TelsalinNamespace).FinalizeNamespace()
-	);
+		return((GetSavedObject(hEmit) as TelsalinNamespace).FinalizeNamespace());
 	}
 
 	public static System.Reflection.Assembly FindAssembly(string aName) {
@@ -992,8 +966,7 @@ unsafe partial class Module1 {
 		int i;
 		Type[] types = assembly.GetTypes();
 		for (i = 0; i < types.Length; i++)
-			if (0 == string.Compare(((Type)types[i])
-		.Name, Name))
+			if (0 == string.Compare(types[i].Name, Name))
 				return(types[i]);
 		return(null);
 	}
@@ -1002,12 +975,9 @@ unsafe partial class Module1 {
 		int i;
 		// The first three constructor arguments carry the delegate target: two integers and a
 		// name.
-		i = Convert.ToInt32(Args[0]
-	);
-		int j = Convert.ToInt32(Args[1]
-	);
-		return(CreateNamedDelegate(sdyalog, i, j, t, (string)Args[2]
-	));
+		i = Convert.ToInt32(Args[0]);
+		int j = Convert.ToInt32(Args[1]);
+		return(CreateNamedDelegate(sdyalog, i, j, t, (string)Args[2]));
 	}
 
 	public static void _EmitClearAppDomain() {
@@ -1020,18 +990,12 @@ unsafe partial class Module1 {
 		Type _type = GetSavedType(null, type);
 		rslt = ns.GetFunctionDefinitions(Fn);
 		for (i = 0; i < rslt.Length; i++) {
-			MethodInfo m = _type.GetMethod(rslt[i]
-			.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, CallingConventions.Any | CallingConventions.Standard, rslt[i]
-			.ArgTypes, null
-			);
+			MethodInfo m = _type.GetMethod(rslt[i].Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, CallingConventions.Any | CallingConventions.Standard, rslt[i].ArgTypes, null);
 			if (m != null) {
 				Type mt = m.ReturnType;
 				// Only virtual methods whose return type matches the definition exactly are
 				// counted as override targets.
-				if (((null == mt) == (null == (rslt[i]
-			.ReturnType))) && (((uint)((uint)(((MethodBase)m)
-			.Attributes) & 64) != 0) && ((mt != null) && (mt.Equals(rslt[i]
-			.ReturnType)))))
+				if (((null == mt) == (null == (rslt[i].ReturnType))) && (((uint)((uint)(m.Attributes) & 64) != 0) && ((mt != null) && (mt.Equals(rslt[i].ReturnType)))))
 					count++;
 			}
 		}
@@ -1039,33 +1003,27 @@ unsafe partial class Module1 {
 	}
 
 	public static System.Reflection.Emit.MethodBuilder TypeBuilder_DefineVirtualMethod(System.Reflection.Emit.TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes)
-	);
+		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes));
 	}
 
 	public static System.Reflection.Emit.MethodBuilder TypeBuilder_DefineMethod(System.Reflection.Emit.TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Family | MethodAttributes.HideBySig, Result, ArgTypes)
-	);
+		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Family | MethodAttributes.HideBySig, Result, ArgTypes));
 	}
 
 	public static System.Reflection.Emit.MethodBuilder TypeBuilder_DefineFamilyMethod(System.Reflection.Emit.TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes)
-	);
+		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes));
 	}
 
 	public static System.Reflection.Emit.MethodBuilder TypeBuilder_DefinePrivateMethod(System.Reflection.Emit.TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Private | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes)
-	);
+		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Private | MethodAttributes.Virtual | MethodAttributes.HideBySig, Result, ArgTypes));
 	}
 
 	public static System.Reflection.Emit.MethodBuilder TypeBuilder_DefineStaticMethod(System.Reflection.Emit.TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Static, Result, ArgTypes)
-	);
+		return(_TypeBuilder.DefineMethod(name, MethodAttributes.Static, Result, ArgTypes));
 	}
 
 	public static System.Reflection.Emit.ConstructorBuilder TypeBuilder_DefineConstructor(System.Reflection.Emit.TypeBuilder _TypeBuilder, Type[] ArgTypes) {
-		return(_TypeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, ArgTypes)
-	);
+		return(_TypeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, ArgTypes));
 	}
 
 	public static unsafe int CanCoerceDelegate(Pocket* P, Type t, TypeCode tcode) {
@@ -1239,15 +1197,13 @@ unsafe partial class Module1 {
 		if (a == null && tcode == TypeCode.Object) {
 			return(200);
 		}
-		if (t.IsInstanceOfType(a)
-	)
+		if (t.IsInstanceOfType(a))
 			return(((t.Equals(TelsalinNetUtils.typeof_Object()))?4:200));
 		if (CanCoerceGeneral(sdyalog, p, t, tcode) != 0)
 			return(2);
 		// An enum value passed to a non-enum Int32 parameter scores 50, the same as a widening
 		// numeric conversion.
-		if (!t.IsEnum && tcode == TypeCode.Int32 && a != null && a.GetType()
-	.IsEnum)
+		if (!t.IsEnum && tcode == TypeCode.Int32 && a != null && a.GetType().IsEnum)
 			return(50);
 		return(0);
 	}
@@ -1316,13 +1272,11 @@ unsafe partial class Module1 {
 			if ((type & 3840) == 1536) {
 				pa_type = (type >> 4) & 15;
 				if (pa_type <= 1) {
-					result[j] = PockToType(sdyalog, (Pocket*)((p)[((int)pa_type) + j + 3]), -1, @params[j]
-				.ParameterType);
+					result[j] = PockToType(sdyalog, (Pocket*)((p)[((int)pa_type) + j + 3]), -1, @params[j].ParameterType);
 					continue;
 				}
 			}
-			result[j] = PockToType(sdyalog, p, j, @params[j]
-		.ParameterType);
+			result[j] = PockToType(sdyalog, p, j, @params[j].ParameterType);
 		}
 		return(result);
 	}
@@ -1334,8 +1288,7 @@ unsafe partial class Module1 {
 	public static void FillByRefs(Telsalin.ByRef[] byrefs, object[] Args) {
 		for (int i = 0; i < byrefs.Length; i++)
 			if (byrefs[i] != null)
-				byrefs[i]
-			.Value = Args[i];
+				byrefs[i].Value = Args[i];
 	}
 
 	public static void _RemoveAllEvents(object o, Hashtable d) {
@@ -1347,8 +1300,7 @@ unsafe partial class Module1 {
 				Delegate fptr;
 				name = f.Key as string;
 				fptr = f.Value as Delegate;
-				EventInfo ei = (((EventInfo)o.GetType()
-			.FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, name
+				EventInfo ei = (((EventInfo)o.GetType().FindMembers(MemberTypes.Event, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static, Type.FilterName, name
 			)[0])
 			 as EventInfo);
 				ei.RemoveEventHandler(o, fptr);
@@ -1388,8 +1340,7 @@ unsafe partial class Module1 {
 			l[i] = old.GetLowerBound(i);
 		// Sizes and lower bounds are both copied, so non-zero-based arrays keep their bounds.
 		for (i = 0; i < r; i++)
-			s[i] = old.GetUpperBound(i) + (1 - l[i]
-		);
+			s[i] = old.GetUpperBound(i) + (1 - l[i]);
 		return(Array.CreateInstance(et, s, l));
 	}
 
@@ -1403,16 +1354,14 @@ unsafe partial class Module1 {
 		int[] s;
 		int underBound;
 		Array @new = CreateArrayCopy(old, et);
-		underBound = ((Array)(old))
-	.Length;
+		underBound = old.Length;
 		r = old.Rank;
 		s = new int[r];
 		s.Initialize();
 		dummyIndex = new int[r];
 		dummyIndex.Initialize();
 		for (j = 0; j < r; j++)
-			s[j] = 1 - (old.GetLowerBound(j)) + (old.GetUpperBound(j
-		));
+			s[j] = 1 - (old.GetLowerBound(j)) + (old.GetUpperBound(j));
 		for (n = 0; n < r; n++)
 			dummyIndex[n] = 0;
 		// Values are converted element by element to the new type, so a narrowing conversion that
@@ -2633,8 +2582,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe int overflow(Pocket* p, int el, Type t) {
-		throw(new OverflowException()
-	);
+		throw(new OverflowException());
 	}
 
 	public static unsafe object APLCHARToByte(sTelsalinInterfaces* sdyalog, Pocket* p, int el, Type t) {
@@ -2804,8 +2752,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (byte[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (byte[])a, 0, a.Length);
 			else
 				APLSINTFillArrayByte(sdyalog, p, t, a);
 		}
@@ -2967,8 +2914,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a.Length);
 			else
 				APLINTGFillArrayInt16(sdyalog, p, t, a);
 		}
@@ -2991,8 +2937,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (short[])a, 0, a.Length);
 			else
 				APLINTGFillArrayUInt16(sdyalog, p, t, a);
 		}
@@ -3093,8 +3038,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a.Length);
 			else
 				APLLONGFillArrayInt32(sdyalog, p, t, a);
 		}
@@ -3116,8 +3060,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (int[])a, 0, a.Length);
 			else
 				APLLONGFillArrayUInt32(sdyalog, p, t, a);
 		}
@@ -3179,8 +3122,7 @@ unsafe partial class Module1 {
 			Array a = CreateSimpleArray(p, t);
 			result = a;
 			if (a.Rank == 1)
-				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (double[])a, 0, a
-			.Length);
+				Marshal.Copy(new IntPtr((void*)(p + 3 + (((p)[2] >> 4) & 15))), (double[])a, 0, a.Length);
 			else
 				APLDOUBFillArrayDouble(sdyalog, p, t, a);
 		}
@@ -3356,8 +3298,7 @@ unsafe partial class Module1 {
 		// The handle is freed and cleared before Abort, so a second abort gets a null object.
 		object o = DeleteSavedObject((void*)(((ThreadMap*)vp)->thread_obj));
 		((ThreadMap*)vp)->thread_obj = 0;
-		return((((ThreadSync)o)).Abort()
-	);
+		return(((ThreadSync)o).Abort());
 	}
 
 	public static unsafe int _EnumeratorGetNext(sTelsalinInterfaces* sdyalog, void* handle, LOCALP* lp) {
@@ -3376,8 +3317,7 @@ unsafe partial class Module1 {
 		Array a;
 		ArrayList ar;
 		IEnumerator ie = (IEnumerator)GetSavedObject(handle);
-		ar = new ArrayList(16
-	);
+		ar = new ArrayList(16);
 		try {
 			// An enumeration error is shown to the user and the items gathered before it are still
 			// returned.
@@ -3412,8 +3352,7 @@ unsafe partial class Module1 {
 	public static unsafe int GetThunksFromSavedDelegate(void* i) {
 		GCHandle gc;
 		gc = (GCHandle)new IntPtr(i);
-		return((gc.Target as ToTelsalinDelegates)
-	.thunks);
+		return((gc.Target as ToTelsalinDelegates).thunks);
 	}
 
 	public static int WinFormsGetControlHandle(object o) {
@@ -3440,8 +3379,7 @@ unsafe partial class Module1 {
 
 	public static XmlAttribute GetAttribute(XmlNode node, string name) {
 		XmlAttributeCollection a = node.Attributes;
-		return(a[name]
-	);
+		return(a[name]);
 	}
 
 	public static unsafe int GetNetConfigFile(sbyte* cp, int len) {
