@@ -1,5 +1,5 @@
 // The interpreter's side of the Exported example: the workspace's functions (.NET callbacks on the
-// interpreter stand-in) and its export (job 10): `CalcWs folder [isolation]` writes the workspace
+// interpreter stand-in) and its export: `CalcWs folder [isolation]` writes the workspace
 // Calc.dws, whose lines name the functions, and builds Calc.dll from it through the emit entries:
 // the class Calc with its constructor function Calc, the methods Add and Div (int, int -> int) and
 // the field Start (initially 42).

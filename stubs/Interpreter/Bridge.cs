@@ -27,11 +27,11 @@ namespace Stubs {
          void* d = null;
          Thunks = Module1.InitBridge((int)Block, domain == null ? null : Str(domain), &d);
          Domain = d;
-         Module1_SetUnicodeTable();
+         SendUnicodeTable();
          return Thunks;
       }
 
-      void Module1_SetUnicodeTable() {
+      void SendUnicodeTable() {
          fixed (char* t = Table)
             Entry<del_SetUnicodeTable>("SetUnicodeTable")((ushort*)t);
       }

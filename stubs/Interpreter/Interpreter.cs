@@ -82,7 +82,7 @@ namespace Stubs {
          return p;
       }
 
-      // ---- Pockets (the layout is the one JOBS.md gives) ----
+      // ---- Pockets (the layout is the one Pocket in Telsalin/src/Native.cs gives) ----
 
       public const int Char = 0, Bool = 1, Int8 = 2, Int16 = 3, Int32 = 4, Double = 5, Nested = 6;
       public const int RefCell = 22741;

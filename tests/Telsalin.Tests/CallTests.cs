@@ -5,19 +5,19 @@ using System.Text;
 using Stubs;
 using Xunit;
 
-public class Base5 {
+public class CallBase {
    public int V;
-   public Base5() { }
-   protected Base5(int v) { V = v; }
+   public CallBase() { }
+   protected CallBase(int v) { V = v; }
 }
 
-public class Call5 : Base5 {
+public class Callee : CallBase {
    public int F;
    public static int Twice(int x) { return 2 * x; }
    public int Plus(int x) { return F + x; }
 }
 
-// Jobs 3 and 4: objects made and their members called, through the entry table.
+// Objects made and their members called, through the entry table.
 public unsafe class CallTests {
    static readonly Interpreter apl = new Interpreter();
 
@@ -53,9 +53,9 @@ public unsafe class CallTests {
       object cs = Module1.GetSavedObject(E<del_GetConstructors>("GetConstructors")(ref *apl.Block, Save(typeof(StringBuilder)), &flags));
       Assert.Equal(typeof(StringBuilder).GetConstructors(), cs);
       Assert.Equal(7, flags);
-      void* d = New(typeof(Call5), null);
+      void* d = New(typeof(Callee), null);
       Assert.Equal(0, E<del_CallBaseConstructor>("CallBaseConstructor")(ref *apl.Block, d, null, &L(9)->lp));
-      Assert.Equal(9, ((Call5)Module1.GetSavedObject(d)).V);
+      Assert.Equal(9, ((Callee)Module1.GetSavedObject(d)).V);
       Assert.Equal((short)3, Module1.GetSavedObject(E<del_Cast>("Cast")(ref *apl.Block, (int)TypeCode.Int16, null, null, L(3))));
       Assert.Equal(1, E<del_Compact>("Compact")(ref *apl.Block));
       // A delegate type is made from the interpreter function named.
@@ -91,7 +91,7 @@ public unsafe class CallTests {
       void* sb = New(typeof(StringBuilder), "abc");
       Assert.Equal(0, E<del_SetProperty>("SetProperty")(ref *apl.Block, sb, Member(sb, null, "Length"), L(2), 0));
       Assert.Equal("ab", Module1.GetSavedObject(sb).ToString());
-      void* o = New(typeof(Call5), null);
+      void* o = New(typeof(Callee), null);
       void* f = Member(o, null, "F");
       E<del_SetField>("SetField")(ref *apl.Block, o, f, L(4));
       lp = L(null);
@@ -113,7 +113,7 @@ public unsafe class CallTests {
    public void RequestsChooseTheOverloadByScore() {
       void* sb = New(typeof(StringBuilder), null);
       foreach (var c in new (object arg, Type param)[] { ("cd", typeof(string)), ('e', typeof(char)), (3, typeof(int)), (2.5, typeof(double)), (true, typeof(bool)) }) {
-         tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(64);
+         tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(sizeof(tagNET_FROM_APL1));
          b->members = (int)Member(sb, null, "Append");
          b->args = (int)Interpreter.Make(c.arg);
          b->instance = (int)sb;
@@ -129,7 +129,7 @@ public unsafe class CallTests {
    public void PropertyRequestsTakeGetOrSetAccessors() {
       void* l = New(typeof(List<int>), null);
       ((List<int>)Module1.GetSavedObject(l)).Add(1);
-      tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(64);
+      tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(sizeof(tagNET_FROM_APL1));
       foreach (object args in new object[] { new[] { 0, 8 }, 0 }) {
          b->members = (int)Member(l, null, "Item");
          b->args = (int)Interpreter.Make(args);
@@ -143,7 +143,7 @@ public unsafe class CallTests {
 
    [Fact]
    public void StaticAndInstanceMembersAndArrayParameters() {
-      void* o = New(typeof(Call5), null);
+      void* o = New(typeof(Callee), null);
       Assert.Equal(8, Call(o, null, "Twice", 4));
       Assert.IsType<TargetException>(Saved(E<del_CallMethod>("CallMethod")(ref *apl.Block, null, Member(o, null, "Plus"), L(1), 0)));
       Assert.Equal("ab, cd", Call(null, typeof(string), "Join", new object[] { ", ", new[] { "ab", "cd" } }));

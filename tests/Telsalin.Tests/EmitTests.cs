@@ -11,7 +11,7 @@ public class EmitBase { public virtual int Twice(int x) { return 2 * x; } public
 public class TagAttribute : Attribute { }
 
 /// <summary>
-/// Job 10: interpreter classes emitted through the entries into an assembly file.
+/// Interpreter classes emitted through the entries into an assembly file.
 /// </summary>
 public unsafe class EmitTests {
    readonly Interpreter apl = new Interpreter();
@@ -36,8 +36,8 @@ public unsafe class EmitTests {
    static IntPtr P(Pocket* p) { return (IntPtr)p; }
 
    /// <summary>A function pocket; each signature: result type, then type and name per argument.</summary>
-   static Pocket* Fn(Pocket* atts, string n, int flags, params string[][] sigs) {
-      return Interpreter.Items(P(atts), n, flags, P(Interpreter.Items(sigs.Select(s => (object)P(Interpreter.Items(s))).ToArray())));
+   static Pocket* Fn(Pocket* atts, string n, uint flags, params string[][] sigs) {
+      return Interpreter.Items(P(atts), n, (int)flags, P(Interpreter.Items(sigs.Select(s => (object)P(Interpreter.Items(s))).ToArray())));
    }
 
    static Pocket* Att(Pocket* next, string param, string type) {
@@ -67,9 +67,9 @@ public unsafe class EmitTests {
    public void ExportsCalcAsAnAssemblyWithTheWorkspaceInside() {
       NewWorkspace("CalcWs");
       void* calc = Class("Calc", "System.Object", "ICalc");
-      Emit(calc, Fn(null, "Add", 32768, I2, new[] { "System.Double", "System.Double", "a", "System.Double", "b" }));
+      Emit(calc, Fn(null, "Add", TelsalinNamespace.VIRTUAL, I2, new[] { "System.Double", "System.Double", "a", "System.Double", "b" }));
       Field(calc, "Start", "System.Int32", Interpreter.Make(42), 0);
-      Emit(calc, Fn(null, "Total", 256, new[] { "System.Int32" }));
+      Emit(calc, Fn(null, "Total", TelsalinNamespace.PROPGET, new[] { "System.Int32" }));
       apl.Entry<del_EmitEvent>("EmitEvent")(ref *apl.Block, ws, calc, Interpreter.Local(Interpreter.Items(null, "Changed", "System.EventHandler")));
       void* tb = apl.Entry<del_GetTypeBuilder>("GetTypeBuilder")(ref *apl.Block, calc);
       Assert.Equal("Calc", ((Type)Module1.GetSavedObject(tb)).Name);
@@ -98,7 +98,7 @@ public unsafe class EmitTests {
       void* calc = Class("Calc", "System.Object", null);
       Emit(calc, Fn(null, "Add", 0, I2));
       Field(calc, "Start", "System.Int32", Interpreter.Make(42), 0);
-      Field(calc, "Step", "System.Double", Interpreter.Make(2.5), 64);
+      Field(calc, "Step", "System.Double", Interpreter.Make(2.5), TelsalinNamespace.SHARED);
       apl.Define("Calc", (l, r) => Interpreter.Make(7));
       apl.Define("Add", (l, r) => { object[] a = (object[])Interpreter.Read(r); return Interpreter.Make((int)a[0] + (int)a[1]); });
       Save((IntPtr)calc);
@@ -114,11 +114,11 @@ public unsafe class EmitTests {
       NewWorkspace("SigWs");
       void* c = Class("Sig", null, null);
       Pocket* atts = Att(Att(null, "factor", "TagAttribute"), null, "System.ObsoleteAttribute");
-      Emit(c, Fn(atts, "Scale", 64, new[] { "System.Double", "System.Double", "factor", "System.Int32", "n" }));
-      Emit(c, Fn(null, "Hidden", 1, new[] { "" }));
-      Emit(c, Fn(null, "Guarded", 2, new[] { "System.String" }));
-      Emit(c, Fn(null, "Level", 256, new[] { "System.Int32", "System.Int32", "i" }));
-      Emit(c, Fn(null, "Level", 512, new[] { "", "System.Int32", "i", "System.Int32", "value" }));
+      Emit(c, Fn(atts, "Scale", TelsalinNamespace.SHARED, new[] { "System.Double", "System.Double", "factor", "System.Int32", "n" }));
+      Emit(c, Fn(null, "Hidden", TelsalinNamespace.PRIVATE, new[] { "" }));
+      Emit(c, Fn(null, "Guarded", TelsalinNamespace.FAMILY, new[] { "System.String" }));
+      Emit(c, Fn(null, "Level", TelsalinNamespace.PROPGET, new[] { "System.Int32", "System.Int32", "i" }));
+      Emit(c, Fn(null, "Level", TelsalinNamespace.PROPSET, new[] { "", "System.Int32", "i", "System.Int32", "value" }));
       Type t = Save((IntPtr)c).GetType("Sig");
       MethodInfo scale = t.GetMethod("Scale");
       Assert.True(scale.IsStatic && scale.ReturnType == typeof(double));
@@ -139,7 +139,7 @@ public unsafe class EmitTests {
    [Fact]
    public void OverridesAndInterfacesAreBound() {
       NewWorkspace("OvrWs");
-      Pocket* twice = Fn(null, "Twice", 32768, new[] { "System.Int32", "System.Int32", "x" }, new[] { "System.Double", "System.Double", "x" }, new[] { "System.Int64", "System.Int64", "x" });
+      Pocket* twice = Fn(null, "Twice", TelsalinNamespace.VIRTUAL, new[] { "System.Int32", "System.Int32", "x" }, new[] { "System.Double", "System.Double", "x" }, new[] { "System.Int64", "System.Int64", "x" });
       Assert.Equal(2u, apl.Entry<del_FindOverrideTargets>("FindOverrideTargets")(ref *apl.Block, Module1.SaveObject(typeof(EmitBase)), asms, Interpreter.Local(twice)));
       void* d = Class("Derived", "EmitBase", "ICalc");
       Emit(d, twice);
@@ -153,7 +153,7 @@ public unsafe class EmitTests {
       Assert.NotNull(t.GetMethod("$BASETwice", new[] { typeof(int) }));
       Assert.Null(t.GetMethod("$BASETwice", new[] { typeof(double) }));
       // A base call runs the base's overload of the same parameter types.
-      tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(64);
+      tagNET_FROM_APL1* b = (tagNET_FROM_APL1*)Interpreter.Alloc(sizeof(tagNET_FROM_APL1));
       b->class_id = (int)Module1.SaveObject(new[] { m });
       b->instance = (int)Module1.SaveObject(FormatterServices.GetUninitializedObject(t));
       b->object_id = (int)Module1.SaveObject(new object[] { 4 });
@@ -176,7 +176,7 @@ public unsafe class EmitTests {
       void* c = Class("Flds", null, null);
       Pocket* v = Interpreter.Make(new[] { 500000, 6, 7 });
       Field(c, "Start", "System.Int32[]", v, 0);
-      Field(c, "Plain", "System.Int32", null, 1);
+      Field(c, "Plain", "System.Int32", null, TelsalinNamespace.PRIVATE);
       Type t = Save((IntPtr)c).GetType("Flds");
       byte[] bytes = t.GetField("Start").GetCustomAttribute<InitialFieldValue>()._bytes;
       Assert.Equal(v[0].word * 4, bytes.Length);

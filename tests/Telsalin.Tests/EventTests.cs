@@ -93,7 +93,7 @@ public unsafe class EventTests {
       display(ref *apl.Block, Module1.SaveObject(new Exception("outer", new ArgumentException("inner"))), 0);
       Assert.Equal("System.Exception: outer\nSystem.ArgumentException: inner\n", apl.Session.ToString());
       apl.Session.Clear();
-      void* e = apl.Entry<del_CreateTelsalinException>("CreateTelsalinException")(ref *apl.Block, 11, (byte*)Interpreter.Str("DOMAIN ERROR"), (byte*)Interpreter.Str("F[2]"), (byte*)Interpreter.Str("x/0"));
+      void* e = apl.Entry<del_CreateTelsalinException>("CreateTelsalinException")(ref *apl.Block, Interpreter.DomainError, (byte*)Interpreter.Str("DOMAIN ERROR"), (byte*)Interpreter.Str("F[2]"), (byte*)Interpreter.Str("x/0"));
       display(ref *apl.Block, e, 1);
       Assert.Equal("TelsalinNet.TelsalinException: DOMAIN ERROR\nF[2]\n", apl.Session.ToString());
    }

@@ -9,7 +9,7 @@ using Stubs;
 using Xunit;
 
 /// <summary>
-/// Job 11: the plain program of examples/Exported uses the exported class Calc, whose class starts
+/// The plain program of examples/Exported uses the exported class Calc, whose class starts
 /// the runtime stand-in inside it; each run is a child process under Mono.
 /// </summary>
 public class ExportedClassTests {

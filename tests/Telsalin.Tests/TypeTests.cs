@@ -12,11 +12,11 @@ using System.Xml;
 using Stubs;
 using Xunit;
 
-public class Base6 {
+public class Shadowed {
    public void M(int x) { }
 }
 
-public class Derived6 : Base6 {
+public class Shadowing : Shadowed {
    public new void M(int x) { }
    public int F;
    public int this[int i] { get { return i; } }
@@ -25,7 +25,7 @@ public class Derived6 : Base6 {
    void Hidden() { }
 }
 
-// Jobs 2 and 5: types, assemblies and member descriptions, through the entry table.
+// Types, assemblies and member descriptions, through the entry table.
 public unsafe class TypeTests {
    static readonly Interpreter apl = Started();
 
@@ -86,7 +86,7 @@ public unsafe class TypeTests {
       Assert.Equal(new[] { typeof(object).Assembly, typeof(XmlDocument).Assembly }, (Assembly[])Saved(both));
       Assert.Null(IsType(first, "System.Xml.XmlDocument"));
       Assert.Equal(typeof(Environment.SpecialFolder), IsType(first, "System.Environment+SpecialFolder"));
-      AppDomain d = AppDomain.CreateDomain("issue6");
+      AppDomain d = AppDomain.CreateDomain("other");
       try {
          Load(Save(d), null, Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "System.Xml.dll"));
          Assert.Contains(d.GetAssemblies(), a => a.GetName().Name == "System.Xml");
@@ -104,7 +104,7 @@ public unsafe class TypeTests {
       Assert.Equal(0u, flags(ref *apl.Block, Save(typeof(ArrayList))));
       del_GetBaseImplementation bas = E<del_GetBaseImplementation>("GetBaseImplementation");
       Assert.Equal(typeof(object), Saved(bas(ref *apl.Block, Save(new ArrayList()), null)));
-      Assert.Equal(typeof(Base6), Saved(bas(ref *apl.Block, null, Save(typeof(Derived6)))));
+      Assert.Equal(typeof(Shadowed), Saved(bas(ref *apl.Block, null, Save(typeof(Shadowing)))));
       // GetMyType reads the name 28 bytes into the block that word 7 of the name's pocket points to.
       Pocket* nsr = Interpreter.GetPocket(8);
       byte* block = (byte*)Interpreter.Alloc(64);
@@ -176,11 +176,11 @@ public unsafe class TypeTests {
 
    [Fact]
    public void KindsOfMembersAndWhichOnesCount() {
-      void* d = Save(new Derived6());
+      void* d = Save(new Shadowing());
       int syn;
       object list;
       Assert.Equal(8, IsMember(d, null, "M", out syn, out list));
-      Assert.Equal(typeof(Derived6), ((MethodBase[])list).Single().DeclaringType);
+      Assert.Equal(typeof(Shadowing), ((MethodBase[])list).Single().DeclaringType);
       Assert.Equal(3, syn);
       Assert.Equal(4, IsMember(d, null, "F", out syn, out list));
       Assert.Equal(4, syn);
@@ -192,7 +192,7 @@ public unsafe class TypeTests {
       Assert.IsType<EventInfo[]>(list);
       Assert.Equal(0, IsMember(d, null, "Hidden", out syn, out list));
       Assert.Equal(8, IsMember(d, null, "Hidden", out syn, out list, 1));
-      void* t = Save(typeof(Derived6));
+      void* t = Save(typeof(Shadowing));
       Assert.Equal(0, IsMember(null, t, "M", out syn, out list));
       Assert.Equal(8, IsMember(null, t, "S", out syn, out list));
       Assert.Equal(1, syn);
@@ -209,7 +209,7 @@ public unsafe class TypeTests {
       Assert.Single(names, "Append");
       Assert.Contains("Length", names);
       Assert.DoesNotContain("m_ChunkChars", names);
-      void* t = Save(typeof(Derived6));
+      void* t = Save(typeof(Shadowing));
       Assert.Equal(new[] { "S" }, Members(null, t, MemberTypes.Method).Except(typeof(object).GetMethods().Select(m => m.Name)));
       Assert.Contains("M", Members(null, t, MemberTypes.Method, 0, int.MinValue));
       Assert.Contains("Hidden", Members(null, t, MemberTypes.Method, 1, int.MinValue));
@@ -218,8 +218,8 @@ public unsafe class TypeTests {
 
    [Fact]
    public void LeavesOutTheBridgesOwnMembers() {
-      TypeBuilder tb = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Ours6"), AssemblyBuilderAccess.Run)
-         .DefineDynamicModule("Ours6").DefineType("Ours6", TypeAttributes.Public);
+      TypeBuilder tb = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Ours"), AssemblyBuilderAccess.Run)
+         .DefineDynamicModule("Ours").DefineType("Ours", TypeAttributes.Public);
       foreach (string name in new[] { "$BASEM", "M" })
          tb.DefineMethod(name, MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes).GetILGenerator().Emit(OpCodes.Ret);
       Assert.Equal(new[] { "M" }, Members(null, Save(tb.CreateType()), MemberTypes.Method).Except(typeof(object).GetMethods().Select(m => m.Name)));
