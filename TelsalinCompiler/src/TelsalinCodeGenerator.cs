@@ -273,12 +273,10 @@ namespace Telsalin.Compiler{
 
 		
 		internal void Compile(CompilerParameters options, CompilerResults results, string arguments, ref string outputFile, ref int nativeReturnValue) {
-			string redirectOutput = null;
+			string errorName = null;
 			
 			outputFile =   options.TempFiles.AddExtension("out");
 			
-			string compilerPath = Environment.GetEnvironmentVariable ("DYALOGNETDIR") ;
-			compilerPath = CompilerName ;
 			
 			arguments +=  " /nomessages";
 			
@@ -316,7 +314,7 @@ namespace Telsalin.Compiler{
 				arguments += "\"";
 			}
 		    
-			nativeReturnValue = Executor.ExecWaitWithCapture(options.UserToken, "\"" + compilerPath + "\" " + arguments, options.TempFiles, ref outputFile, ref redirectOutput);
+			nativeReturnValue = Executor.ExecWaitWithCapture(options.UserToken, "\"" + CompilerName + "\" " + arguments, options.TempFiles, ref outputFile, ref errorName);
 		}
 
 
@@ -600,7 +598,7 @@ namespace Telsalin.Compiler{
 
         protected override void GenerateMethodInvokeExpression(CodeMethodInvokeExpression e)
         {
-            GenerateExpression((CodeExpression)e.Method);
+            GenerateExpression(e.Method);
 
 			if ( "AddWrappedFileDependencies" == e.Method.MethodName ||
 				 "GetWrappedFileDependencies" == e.Method.MethodName )
@@ -1077,7 +1075,7 @@ namespace Telsalin.Compiler{
 						 AV.Write(  Output , "," ) ;
 					 
 					 isFirstParameter = false;
-					 AV.Write(  Output , e.Type.BaseType.ToString() ) ;
+					 AV.Write(  Output , e.Type.BaseType ) ;
 					 AV.Write(  Output , " " ) ;
 					 AV.Write(  Output , e.Name ) ;
 				 }
@@ -1359,13 +1357,13 @@ namespace Telsalin.Compiler{
 					case TypeAttributes.NotPublic:                                        
 						break;
 				}
-				CodeTypeDelegate o = (CodeTypeDelegate)e;					
+				CodeTypeDelegate delegateType = (CodeTypeDelegate)e;					
 				Output.Write("delegate ");
-				OutputType(o.ReturnType);
+				OutputType(delegateType.ReturnType);
 				Output.Write(" ");
 				Output.Write(e.Name);
 				Output.Write("(");
-				OutputParameters(o.Parameters);
+				OutputParameters(delegateType.Parameters);
 				Output.WriteLine(");");
 			 }
 			 else {
@@ -1467,7 +1465,7 @@ namespace Telsalin.Compiler{
 		 
 		 protected override void GenerateAttachEventStatement(CodeAttachEventStatement ex)
 		 {
-			GenerateExpression((CodeExpression)ex.Event) ;
+			GenerateExpression(ex.Event) ;
 			AV.Write(Output, AV.I.LeftArrow);
 			GenerateExpression(ex.Listener);
 		 }
@@ -1585,12 +1583,12 @@ namespace Telsalin.Compiler{
 
 
 		protected override string CreateEscapedIdentifier(string e) {
-            return e.ToString();
+            return e;
         }
 
 
 		protected override string CreateValidIdentifier(string e) {
-			return e.ToString();
+			return e;
         }
                
 
