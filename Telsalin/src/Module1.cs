@@ -1345,7 +1345,7 @@ unsafe partial class Module1 {
 	}
 
 	public static Array CopyArray(Array old, Type et) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		int n;
 		int r;
@@ -1358,30 +1358,30 @@ unsafe partial class Module1 {
 		r = old.Rank;
 		s = new int[r];
 		s.Initialize();
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		for (j = 0; j < r; j++)
 			s[j] = 1 - (old.GetLowerBound(j)) + (old.GetUpperBound(j));
 		for (n = 0; n < r; n++)
-			dummyIndex[n] = 0;
+			index[n] = 0;
 		// Values are converted element by element to the new type, so a narrowing conversion that
 		// overflows throws.
 		for (subscript = 0; subscript < underBound; subscript++) {
-			val = old.GetValue(dummyIndex);
+			val = old.GetValue(index);
 			val = Convert.ChangeType(val, et);
-			@new.SetValue(val, dummyIndex);
+			@new.SetValue(val, index);
 			// The index is not advanced after the last element, so the carry never runs past axis
 			// 0.
 			if (subscript < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1404,7 +1404,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLCHARFillArrayChar(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1415,38 +1415,38 @@ unsafe partial class Module1 {
 		sbyte* ch = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			// Nested pockets convert each item through PockToType; simple data is read directly
 			// from the data area.
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				ushort c = (ushort)(TelsalinNet.AV.ToUnicode((byte)((ch++)[0])));
-				array.SetValue((char)(c), dummyIndex);
+				array.SetValue((char)(c), index);
 			}
 			// This is the same odometer step as CopyArray: the last axis moves fastest and carries
 			// toward axis 0.
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1458,7 +1458,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayByte(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1469,34 +1469,34 @@ unsafe partial class Module1 {
 		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				byte c = (byte)((b++)[0]);
-				array.SetValue((byte)(c), dummyIndex);
+				array.SetValue((byte)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1508,7 +1508,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayInt16(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1519,34 +1519,34 @@ unsafe partial class Module1 {
 		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				short c = (short)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1558,7 +1558,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayUInt16(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1569,34 +1569,34 @@ unsafe partial class Module1 {
 		byte* b = (byte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				ushort c = (ushort)((b++)[0]);
-				array.SetValue((ushort)(c), dummyIndex);
+				array.SetValue((ushort)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1608,7 +1608,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1619,34 +1619,34 @@ unsafe partial class Module1 {
 		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				int c = (int)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1658,7 +1658,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1669,34 +1669,34 @@ unsafe partial class Module1 {
 		byte* b = (byte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
-				array.SetValue((uint)(c), dummyIndex);
+				array.SetValue((uint)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1708,7 +1708,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArrayDouble(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1719,34 +1719,34 @@ unsafe partial class Module1 {
 		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				double c = (double)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1758,7 +1758,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLSINTFillArraySingle(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1769,34 +1769,34 @@ unsafe partial class Module1 {
 		sbyte* b = (sbyte*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				float c = (float)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1808,7 +1808,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayByte(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1819,34 +1819,34 @@ unsafe partial class Module1 {
 		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				byte c = (byte)((b++)[0]);
-				array.SetValue((byte)(c), dummyIndex);
+				array.SetValue((byte)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1858,7 +1858,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayInt16(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1869,34 +1869,34 @@ unsafe partial class Module1 {
 		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				short c = (short)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1908,7 +1908,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayUInt16(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1919,34 +1919,34 @@ unsafe partial class Module1 {
 		ushort* b = (ushort*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				ushort c = (ushort)((b++)[0]);
-				array.SetValue((ushort)(c), dummyIndex);
+				array.SetValue((ushort)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -1958,7 +1958,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -1969,34 +1969,34 @@ unsafe partial class Module1 {
 		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				int c = (int)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2008,7 +2008,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2019,34 +2019,34 @@ unsafe partial class Module1 {
 		ushort* b = (ushort*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
-				array.SetValue((uint)(c), dummyIndex);
+				array.SetValue((uint)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2058,7 +2058,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArrayDouble(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2069,34 +2069,34 @@ unsafe partial class Module1 {
 		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				double c = (double)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2108,7 +2108,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLINTGFillArraySingle(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2119,34 +2119,34 @@ unsafe partial class Module1 {
 		short* b = (short*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				float c = (float)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2158,7 +2158,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLLONGFillArrayInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2169,34 +2169,34 @@ unsafe partial class Module1 {
 		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				int c = (int)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2208,7 +2208,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLLONGFillArrayUInt32(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2219,34 +2219,34 @@ unsafe partial class Module1 {
 		uint* b = (uint*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				uint c = (uint)((b++)[0]);
-				array.SetValue((uint)(c), dummyIndex);
+				array.SetValue((uint)(c), index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2258,7 +2258,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLLONGFillArrayDouble(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2269,34 +2269,34 @@ unsafe partial class Module1 {
 		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				double c = (double)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2308,7 +2308,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLLONGFillArraySingle(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2319,34 +2319,34 @@ unsafe partial class Module1 {
 		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				float c = (float)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2358,7 +2358,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLDOUBFillArraySingle(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2369,34 +2369,34 @@ unsafe partial class Module1 {
 		double* b = (double*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				float c = (float)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2408,7 +2408,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLDOUBFillArrayDouble(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2419,34 +2419,34 @@ unsafe partial class Module1 {
 		double* b = (double*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				double c = (double)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
@@ -2458,7 +2458,7 @@ unsafe partial class Module1 {
 	}
 
 	public static unsafe void APLPNTRFillArrayint(sTelsalinInterfaces* sdyalog, Pocket* p, Type t, Array array) {
-		int[] dummyIndex;
+		int[] index;
 		int j;
 		uint i;
 		int n;
@@ -2469,34 +2469,34 @@ unsafe partial class Module1 {
 		int* b = (int*)(p + 3 + (((p)[2] >> 4) & 15));
 		underBound = Bound(p);
 		r = (int)((p->_o_i_nsr__cell >> 4) & 15);
-		dummyIndex = new int[r];
-		dummyIndex.Initialize();
+		index = new int[r];
+		index.Initialize();
 		s = new uint[r];
 		s.Initialize();
 		for (j = 0; j < r; j++) {
 			pa = p + 3 + j;
 			s[j] = unchecked((uint)((pa)[0]));
-			dummyIndex[j] = 0;
+			index[j] = 0;
 		}
 		for (i = 0; i < underBound; i++) {
 			if ((unchecked((uint)p[2]) & 3840) == 1536) {
 				pa = (Pocket*)((p)[3 + (int)(((p)[2] >> 4) & 15) + (int)i]);
-				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), dummyIndex);
+				array.SetValue(PockToType(sdyalog, pa, -1, ArrayElementType(t, p)), index);
 			}
 			else {
 				int c = (int)((b++)[0]);
-				array.SetValue(c, dummyIndex);
+				array.SetValue(c, index);
 			}
 			if (i < (underBound - 1)) {
 				j = r - 1;
-				dummyIndex[j]++;
+				index[j]++;
 				n = j;
 				if (n >= 0) {
 					j = n - 1;
 					do {
-						if (dummyIndex[n] >= s[n]) {
-							dummyIndex[j]++;
-							dummyIndex[n] = 0;
+						if (index[n] >= s[n]) {
+							index[j]++;
+							index[n] = 0;
 						}
 						n--;
 						j--;
