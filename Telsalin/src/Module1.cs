@@ -3370,7 +3370,7 @@ unsafe partial class Module1 {
 		// Returns the first child with exactly this name, comparing case-sensitively, and appends
 		// a new element if none exists.
 		for (i = 0; i < count; i++)
-			if (0 == string.Compare(((XmlNode)(l.Item(i))).Name, name))
+			if (0 == string.Compare(l.Item(i).Name, name))
 				return(l.Item(i));
 		XmlNode o = Doc.CreateElement(name);
 		top.AppendChild(o);
@@ -3393,7 +3393,7 @@ unsafe partial class Module1 {
 			// The whole call fails, returning 0, when any config file throws; files updated before
 			// the failure stay changed.
 			for (i = 0; i < installed.Length; i++) {
-				AddSupportToConfigFile(((System.IO.FileSystemInfo)installed[i]).FullName, 1);
+				AddSupportToConfigFile(installed[i].FullName, 1);
 			}
 			return(1);
 		}
