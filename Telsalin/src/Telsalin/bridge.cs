@@ -288,7 +288,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
 
     public unsafe void* GetTypeBuilder(sTelsalinInterfaces* sdyalog, void* handle)
     {
-        return (void*)Module1.SaveObject(Module1._GetTypeBuilder(handle));
+        return Module1.SaveObject(Module1._GetTypeBuilder(handle));
     }
 
     public unsafe int Destroy(void* handle, int dispose)
@@ -331,7 +331,7 @@ public partial class ToTelsalinDelegates : MarshalByRefObject
                 return null;
             }
         }
-        return (void*)Module1.SaveObject(type);
+        return Module1.SaveObject(type);
     }
 
     public unsafe void* CreateTelsalinException(sTelsalinInterfaces* sdyalog, int error, byte* msg, byte* stack, byte* source)
